@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using Android.App;
+using Android.Content;
+using Android.Graphics.Drawables;
+
+namespace Bravodex.Activities
+{
+    internal class Pictograms
+    {
+        internal List<int> ImageResourceIds = new List<int>();
+        internal Drawable PreppedDrawable;
+        internal int ImageCtr;
+        internal bool FlagHasBeenDrawn;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Bravodex.Views {
+
+    public class ResultCellEventArgs : System.EventArgs {
+        public int Index { get; set; }
+        public int Type { get; set; }
+    }
+}

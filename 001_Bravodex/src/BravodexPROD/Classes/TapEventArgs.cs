@@ -1,0 +1,11 @@
+using BravaFen.Classes;
+
+namespace Bravodex.Classes
+{
+    public enum TapEventAction
+    {
+        Down,
+        SingleTapUp
+    }
+    public delegate void TapEventDelegate(TapEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Bravodex.Classes
+{
+    public enum SkillEnum { Novice, Apprentice, Journeyman, Expert, Master }
+}

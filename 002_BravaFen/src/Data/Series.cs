@@ -1,0 +1,9 @@
+namespace BravaFen
+{
+    class SignalBuffer
+    {
+        public double[] Samples;
+
+        public bool IsReady;
+    }
+}

@@ -17,7 +17,7 @@ namespace PhoneAppWebService
         public event EventHandler<string> RequestReceived;
         public event EventHandler<string> NoInternet;
 
-        private string PRODUCTIONWEBSERVICEURL = "https://app2.bravodex.net/";
+        private string PRODUCTIONWEBSERVICEURL = Environment.GetEnvironmentVariable("BRAVODEX_WS_URL") ?? "https://app2.bravodex.net/";
 
         #region private
 

@@ -5,7 +5,7 @@ namespace Bravodex {
 	
 	public partial class Resource {
 
-		public class Drawable {
+		public partial class Drawable {
 
 			public const int abc_ab_share_pack_mtrl_alpha = 2131165190;
 			public const int abc_action_bar_item_background_material = 2131165191;

@@ -28,7 +28,8 @@ namespace BravaFen
             /// <summary>
             /// Flight point.
             /// </summary>
-            FlightPoint = 2
+            FlightPoint = 2,
+            main = Default, PAUSE = Default, OverridePoint = Default, IGNORED = IgnorePoint, trajectory = FlightPoint, HIDDEN = 3, esu = 4
         }
 
         private BravodexPointTypeEnum pointType;

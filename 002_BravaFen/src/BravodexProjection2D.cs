@@ -8,7 +8,7 @@ namespace BravaFen
 {
     public class BravodexProjection2D
     {
-        public enum ProjectionModeEnum { PlanView = 0, BestFitPlane = 1, Free3D = 2 }
+        public enum ProjectionModeEnum { PlanView = 0, BestFitPlane = 1, Free3D = 2, Distance = 3, EastSouth = 4, ManageLines = 5, PLAN = PlanView, FLAT = PlanView, Overhead = PlanView, Projection2DRegular = PlanView, BestFit = BestFitPlane, PlaneFit = BestFitPlane, Projection2DBestFit = BestFitPlane, SideViewXZ = BestFitPlane, FreeRotation = Free3D, MORE3DPERSPECTIVE = Free3D, Projection3D = Free3D }
 
         private EventHandler<List<BravodexPoint>> updatedPoints2D;
         public float Scale { get => scale; set => scale = value; }

@@ -291,6 +291,8 @@ namespace BravaFen
 			}
 		}
 
+		internal bool IsActive() => IsStartPending();
+
 		internal bool IsStartPending()
 		{
 			bool result = _engine.isDefaultMode;

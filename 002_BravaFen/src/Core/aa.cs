@@ -127,14 +127,14 @@ namespace BravaFen
         }
 
 
-        public double GetPeakDriftDegrees()
+        public double GetMaxBodyZRotation()
         {
             return _maxgyro * 180 / Math.PI;
 
         }
 
 
-        public BravodexWarning TakeWarning(bool pop=true)
+        public BravodexWarning GetPendingWarning(bool pop=true)
         {
             var tempwarnings = _LastGyroRateWarninigs;
             if(pop)
@@ -142,18 +142,18 @@ namespace BravaFen
             return tempwarnings;
         }
 
-        public void PauseDetection()
+        public void StartIgnoring()
         {
             _DetectionPaused = true;
         }
 
-        public void ResumeDetection()
+        public void StopIgnoring()
         {
             _DetectionPaused = false;
            
         }
 
-        public void MarkSegmentAt(TrackSample stance)
+        public void RevertToSegment(TrackSample stance)
         {
             foreach (TrackSample later in _Stances.FindAll(s => s.SequenceId > stance.SequenceId))
             {
@@ -368,7 +368,7 @@ namespace BravaFen
             _CurelementProcessingMax = 0;
         }
 
-        public double[] ComputeSegmentAttitude(TrackSample stance)
+        public double[] ComputeInitialOrientation(TrackSample stance)
         {
             int start = FindSampleIndex(stance.Minimum) + 1;
             int end = FindSampleIndex(stance.Maximum);
@@ -423,7 +423,7 @@ namespace BravaFen
             return orientation;
         }
 
-        public double[] ComputeSegmentAttitudeLinked(TrackSample stance)
+        public double[] OnPauseStarted(TrackSample stance)
         {
             int start = FindSampleIndex(stance.Minimum) + 1;
             int end = FindSampleIndex(stance.Maximum);
@@ -493,7 +493,7 @@ namespace BravaFen
             return orientation;
         }
 
-        public void ClearFlagsBetween(double from, double to)
+        public void SetCalibrationWindow(double from, double to)
         {
             int start = FindSampleIndex(from) + 1;
             int end = FindSampleIndex(to);
@@ -501,7 +501,7 @@ namespace BravaFen
             SetValidity(end + 1, _Detailed.Count - 1, true);
         }
 
-        internal double[] ComputeSegmentAttitudeFull(TrackSample stance)
+        internal double[] OnPauseCompleted(TrackSample stance)
         {
             int start = FindSampleIndexLower(stance.Minimum);
             int end = FindSampleIndex(stance.Maximum);
@@ -714,7 +714,7 @@ namespace BravaFen
             return mean;
         }
 
-        internal double[] GetNearestSampleOrientation(double time)
+        internal double[] GetAngularRateAt(double time)
         {
             if (_LastLookupIndex == 0 || Math.Abs(_Detailed[_LastLookupIndex].Timestamp - time) > 2 * _SampleDT)
                 _LastLookupIndex = FindSampleIndex(time);
@@ -737,7 +737,7 @@ namespace BravaFen
             return _Detailed[_LastLookupIndex].Covariance;
         }
 
-        internal double[] InterpolateOrientation(double time)
+        internal double[] GetCorrectedOrientationAt(double time)
         {
             int index = FindSampleIndex(time);
             if (index < 0)
@@ -756,7 +756,7 @@ namespace BravaFen
             return null;
         }
 
-        public int GetStationaryState(double time)
+        public int GetStationaryStatus(double time)
         {
             int index = FindSampleIndex(time);
             int state = -1;
@@ -783,7 +783,7 @@ namespace BravaFen
             return state;
         }
 
-        public SignalBuffer GetStateAt(double time)
+        public SignalBuffer GetOrientationAt(double time)
         {
             int index = FindSampleIndex(time);
             try

@@ -5,39 +5,39 @@ namespace BravaFen
 {
 	internal class Calibration2
 	{
-		internal double[] Quaternion = new double[4] { double.NaN, double.NaN, double.NaN, double.NaN };
-		internal double[] EulerAngles = new double[3];
-		internal double[,] RotationMatrix = new double[3, 3];
-		internal double[] Gravity = new double[3];
+		internal double[] Quat = new double[4] { double.NaN, double.NaN, double.NaN, double.NaN };
+		internal double[] Euler = new double[3];
+		internal double[,] Matrix = new double[3, 3];
+		internal double[] LinearAccel = new double[3];
+		internal double[] WorldAccel = new double[3];
 		internal double[] Velocity = new double[3];
-		internal double[] Position = new double[3];
-		internal double[] Attitude = new double[4];
-		internal double[] Offset = new double[3];
+		internal double[] Position = new double[4];
+		internal double[] Jerk = new double[3];
 
 		internal void ClearBuffers()
 		{
-			Quaternion = null;
-			EulerAngles = null;
-			RotationMatrix = null;
-			Gravity = null;
+			Quat = null;
+			Euler = null;
+			Matrix = null;
+			LinearAccel = null;
+			WorldAccel = null;
 			Velocity = null;
 			Position = null;
-			Attitude = null;
 		}
 
 		internal void WriteCsv(ref StringBuilder strb)
 		{
-			BravaFen.Utils.VectorFormatter.AppendVector(ref strb, Quaternion, "");
-			BravaFen.Utils.VectorFormatter.AppendVector(ref strb, EulerAngles, "");
-			BravaFen.Utils.VectorFormatter.AppendVector(ref strb, Gravity, "");
+			BravaFen.Utils.VectorFormatter.AppendVector(ref strb, Quat, "");
+			BravaFen.Utils.VectorFormatter.AppendVector(ref strb, Euler, "");
+			BravaFen.Utils.VectorFormatter.AppendVector(ref strb, LinearAccel, "");
+			BravaFen.Utils.VectorFormatter.AppendVector(ref strb, WorldAccel, "");
 			BravaFen.Utils.VectorFormatter.AppendVector(ref strb, Velocity, "");
 			BravaFen.Utils.VectorFormatter.AppendVector(ref strb, Position, "");
-			BravaFen.Utils.VectorFormatter.AppendVector(ref strb, Attitude, "");
 		}
 
 		internal void WriteOffsetCsv(ref StringBuilder strb)
 		{
-			BravaFen.Utils.VectorFormatter.AppendVector(ref strb, Offset, "");
+			BravaFen.Utils.VectorFormatter.AppendVector(ref strb, Jerk, "");
 		}
 	}
 

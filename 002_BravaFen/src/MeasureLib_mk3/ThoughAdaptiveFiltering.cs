@@ -18,6 +18,8 @@ namespace BravaFen
 		/// </summary>
 		public double Depth { get; set; }
 
+		public string DeviceModelThatGaveTheModel { get; set; }
+
 		/// <summary>
 		/// acceleration threshold value for static detectrion
 		/// </summary>

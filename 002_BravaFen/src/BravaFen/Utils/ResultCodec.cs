@@ -251,12 +251,10 @@ namespace BravaFen.Utils
       BravodexModes defaultMode = BravodexModes.Calibration)
     {
       result.Mode = (BravodexModes) Enum.Parse(typeof (BravodexModes), data[StringDecryptor.GetString(13573)].ToString(), true);
-      if (result.Mode == default (BravodexModes))
-        result.Mode = defaultMode;
       result.TotalTime = (int) data[StringDecryptor.GetString(13568)];
       result.FlagGimbalFix = (bool) data[StringDecryptor.GetString(13578)];
       result.ReferenceQuat = JsonConvert.DeserializeObject<double[]>(data[StringDecryptor.GetString(13592)].ToString());
-      result.InternalPoints = JsonConvert.DeserializeObject<List<BravodexInternalPoint>>(BravodexInternalPoint.PrepDeserialization(data[StringDecryptor.GetString(13601)].ToString()));
+      result.InternalPoints = JsonConvert.DeserializeObject<List<BravodexInternalPoint>>(data[StringDecryptor.GetString(13601)].ToString());
       result.Device = JsonConvert.DeserializeObject<DeviceModel>(data[StringDecryptor.GetString(13602)].ToString());
       if (data.ContainsKey(StringDecryptor.GetString(13611)))
         result.FlagFlightPoints = (bool) data[StringDecryptor.GetString(13611)];

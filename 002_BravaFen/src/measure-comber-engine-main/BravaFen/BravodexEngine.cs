@@ -278,7 +278,7 @@ namespace BravaFen
 			BravodexEngine.VersionPatch = num3;
 			int num4 = 101;
 			BravodexEngine.VersionBuild = num4;
-			versionString = string.Format("{0}.{1}.{2}.{3}", new object[]
+			versionString = string.Format("{0}.{1}.{2}b{3}", new object[]
 			{
 				BravodexEngine.VersionMajor,
 				BravodexEngine.VersionMinor,

@@ -1,0 +1,44 @@
+namespace BravaFen
+{
+    /// <summary>
+    /// Measurement mode. Saved by name (export, saved measurements). Value 0 is the calibration flow of the engine.
+    /// </summary>
+    public enum BravodexModes
+    {
+        Calibration = 0,
+        Space, AngleLines, AngleSurfaces, HeightDiff, Piperun, Circle, Thickness, Area2D, Volume3D, Points3D, HLevel, VLevel,
+        Gradient, Object, Trajectory3D, Polygon, Levels, DigitalLevel,
+        // the app's modes
+        ANGLE_CONSTRUCTION, ANGLE_DIGI_LEVEL, ANGLE_SURVEY, AREA_FOOTPRINT, AREA_GENERIC, AREA_POLYGONAL, AREA_POLYGONAL_2D,
+        AREA_RECTANGULAR_3D, AREA_RECTANGULAR_FOOTPRINT, AddHeights, Angle, AngleChain, AngleLevel, AngleProtractor, AngleTool,
+        Area, Average, Avionics, BackLine, BackLineThrough, BackPostureSimple, BoxMeasurement, BravodexInspection,
+        CIRCLE_CIRCLE2, CIRCLE_CIRCLE3, Calculator, CalibrateManual_Classic, CalibrationStandard, CameraOnly, Cartesian,
+        CeilingSurvey, CircleCenter, CircleFit, Continuous, CopyToDxF, CountLines, Curvature, DIGITAL_LEVEL, DIM_MEASUREMENT,
+        DTF, Degrees, Diagonal, DiagonalIntermediate, Diameter, DiameterBLE, DiameterOut, DiameterOutBLE, Direct, Distance,
+        Distance4Point, DistanceAngle, DistanceArea, DistanceBox3D, DistanceCircle, DistanceGradient, DistanceHeight,
+        DistanceIncline, DistanceInfinity, DistanceLevel, DistanceMeasure, DistanceObject, DistancePipeRun, DistancePlumb,
+        DistanceSpace, DistanceThickness, Door, DoubleEdge, DualAngledLine, DualAngledLineAverage, DualAngledLineIntersection,
+        DualHeight, DualVertical, ELEVATION_PLAN, Elevation, Error, FalseCeilingHeight, Flight, FlightAbove, FlightOnLine,
+        FlightOnSite, FlightPoint, FlightRoute, Footing, FootingLevel, Free3D, FrontLine, FrontLineThrough, GenericConverter,
+        Grade, GradeLevel, GradePercent, GradePosNeg1000, GradientDual, GradientSingle, Height, HeightElevated, HeightMeasure,
+        HeightMeasurement, Height_Floor_Ref, Help, HorizontalDistance, HorizontalTilt, Inclination, Incline, Indirect,
+        LaserTiltToAngle, Left, Length, Level, Levelling, Linear, MEASURE_3DPLUS, MEASURE_BPATH, MEASURE_FREE_3D,
+        MEASURE_LEVELS_BANDR, MEASURE_LEVELS_DISTANCE, MEASURE_LEVELS_HEIGHT, MEASURE_LEVELS_TBANDR, MEASURE_RECTILINEAR,
+        Mapper, Measure3DPoints, Measure3DTraverse, MeasureByDefinedLength, MeasureCuttingMiter, MeasureMultiMiniLength,
+        MeasureMultiMiniWidths, MeasurePolygon, MeasureStep, MeasureToSquare, MeasureWall, MeasureWidthFromMiddle,
+        MeasureWidthNeedle, Measure_up, MeasurementImported, MeasurementImportedDrawing, Minimum, Miter, NeckAngle,
+        NeckAngleSimple, NeckProfileTracing, NeckProfileTracingSimple, OBJECT_LINE, OBJECT_THICKNESS, POINT_TO_POINT,
+        Perimeter, PhoneWidth, Pitch, PlumbLine, PolygonMap, Pro, Range, Right, RightSlopeTrapezoidRectangle, RotaryLaser,
+        RoughOpening, SLOPE_MEASURING, ShootHeight, ShowGradient, ShowLevel, Size, Slope, SlopeDegrees, SlopeDual, SlopeFinish,
+        SlopeSingle, SlopeStart, Sonic40, Stack, Staked, StandandDistanceObject, StandardDistance, Straight,
+        Straightback, SubtractHeights, SurveyFeatures, SurveyObjects, TF, TRACE, TRAJECTORY, TapeMedianStraightener,
+        TapeNeckStraightener, TaperMeasure, TransferLine, Tripod, Trolley2D, TrolleyTweenShortcut, Vertical, VerticalAngle,
+        Volume, WallSlopeCalc1, WallThickness, Width, XSection, XYZGPSPoints, XYZGPSTrajectory, axialRPlanLengthCalc,
+        mixedRPlanVolumeCalc, mobilePoint, thirdPoint,
+        None = -1,
+        // one mode under two names
+        // (the app starts the calibration with Measure or Standard: SensorHandler gives Standard the code 9 = Calibration)
+        CMJ = Calibration, Measure = Calibration, Standard = Calibration,
+        angle = Angle, distance = Distance, HEIGHTDIFF = HeightDiff, PIPERUN = Piperun, VOLUME = Volume
+    }
+}

@@ -921,6 +921,9 @@ namespace Bravodex {
 			public const int rview_item_saved_measurements = 2131492927;
 			public const int tools_popup = 2131492928;
 			public const int tools_popup_susmenu = 2131492929;
+			public const int activity_warning_detail = 2131492930;
+			public const int activity_intro_bravodex_device = 2131492931;
+			public const int activity_video_cal = 2131492932;
 		}
 
 		public partial class Raw {

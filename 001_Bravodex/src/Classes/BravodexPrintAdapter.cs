@@ -259,7 +259,7 @@ namespace Bravodex.Classes
             }
         }
 
-        private static int SetOptimalFontSize(int heightMax, int widthMax, Paint paintText)
+        internal static int SetOptimalFontSize(int heightMax, int widthMax, Paint paintText)
         {
             bool sizeFound = false;
             string testString = "W";

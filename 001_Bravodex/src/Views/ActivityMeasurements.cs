@@ -27,9 +27,6 @@ using Microsoft.AppCenter.Crashes;
 using Bravodex.Classes;
 using BravaFen;
 using BravaFen;
-using BravaFen.Database;
-using BravaFen.Duo;
-using BravaFen.Interfaces;
 using ZalleVik;
 
 namespace Bravodex.Activities

@@ -3,7 +3,7 @@ using Android.App;
 using Android.Content;
 using Android.Graphics.Drawables;
 
-namespace Bravodex.Activities
+namespace Bravodex.Classes
 {
     internal class Pictograms
     {

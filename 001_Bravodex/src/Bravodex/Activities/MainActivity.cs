@@ -28,7 +28,7 @@ using Android.Graphics.Drawables;
 
 namespace Bravodex.Activities
 {
-    [Activity(Label = "MainActivity", ScreenOrientation = ScreenOrientation.Portrait)]
+    [Activity(Label = "MainActivity", MainLauncher = true, ScreenOrientation = ScreenOrientation.Portrait)]
     public class MainActivity : AppCompatActivity, View.IOnClickListener, View.IOnLongClickListener, Android.Animation.Animator.IAnimatorListener
     {
         #region Variables

@@ -65,7 +65,7 @@ namespace Bravodex.Classes
                     specificDevice = false;
                     List<ScanFilter> scanFilters = new List<ScanFilter>();
                     scanFilters.Add(new ScanFilter.Builder().SetServiceUuid(Android.OS.ParcelUuid.FromString("81F61400-3834-4ECA-BA7F-845C28A2E453")).Build());
-                    ScanSettings scanSettings = new ScanSettings.Builder().SetScanMode(Android.Bluetooth.LE.ScanMode.LowLatency).SetCallbackType(ScanCallbackType.AllMatches).SetNumOfMatches((int)ScanMatchNumber.MaxAdvertisement).Build();
+                    ScanSettings scanSettings = new ScanSettings.Builder().SetScanMode(Android.Bluetooth.LE.ScanMode.LowLatency).SetCallbackType(ScanCallbackType.AllMatches).SetNumOfMatches((int)BluetoothScanMatchNumber.MaxAdvertisement).Build();
                     scanner.StartScan(scanFilters, scanSettings, this);
                     scanning = true;
                 }

@@ -124,7 +124,8 @@ namespace Bravodex.Classes
 
     internal enum MeasureUsingReturnTo
     {
-      Universal, Settings, Main, FirstTime, TutMenu, DrawMeasurement
+      Universal, Settings, Main, FirstTime, TutMenu, DrawMeasurement,
+      SettingsMain = Settings, SettingsMenu = Settings, UniversalActivity = Universal
     };
 
     internal static MeasureUsingReturnTo eMeasureUsingReturnTo = MeasureUsingReturnTo.Main;

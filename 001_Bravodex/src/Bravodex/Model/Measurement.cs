@@ -21,6 +21,8 @@ namespace Bravodex.Model
 {
     public class Measurement
     {
+        public static class MeasureStatus { public const MeasurementStatus Valid = MeasurementStatus.OK; }
+
         const double AVERAGE_THRESHOLD = 0.05;  //For low values - use % difference
 
         const double AVERAGE_MINIMUM_M = 0.02; //If <0.02m, don't worry

@@ -5,6 +5,8 @@ namespace Bravodex.Model
 		OK = 0,
 		Poor = 1,
 		Bad = 2,
-		Search = 3
+		Search = 3,
+		Pass = OK,
+		Excellent = OK
 	}
 }

@@ -12,6 +12,8 @@ namespace Bravodex.Views
 
     public class GuideView : View, View.IOnTouchListener, ValueAnimator.IAnimatorUpdateListener, Animator.IAnimatorListener
     {
+        public enum GuideAction { GotIt = 1, Back, Next, DoneFade, Traverse }
+
         private Context context;
 
         private float width;   // determined by view layout passed to OnTouch

@@ -16,7 +16,6 @@ using AndroidX.Core.Widget;
 using Bravodex.Classes;
 using SkiaSharp;
 using SkiaSharp.Views.Android;
-using Android.Objects;
 using Bravodex.Model;
 using static Android.Graphics.Drawables.GradientDrawable;
 using Android.Content.Res;

@@ -80,16 +80,16 @@ namespace Bravodex.Activities
             switch (id)
             {
                 case Resource.Id.rbImperial:
-                    GlobalItems.UnitsSetPreferred(Conversion.eSystem.Imperial);
+                    GlobalItems.UnitsSetPreferred((int)Conversion.eSystem.Imperial);
                     break;
                 case Resource.Id.rbImperialFractional:
-                    GlobalItems.UnitsSetPreferred(Conversion.eSystem.ImperialFractional);
+                    GlobalItems.UnitsSetPreferred((int)Conversion.eSystem.ImperialFractional);
                     break;
                 case Resource.Id.rbMetric:
-                    GlobalItems.UnitsSetPreferred(Conversion.eSystem.Metric);
+                    GlobalItems.UnitsSetPreferred((int)Conversion.eSystem.Metric);
                     break;
                 case Resource.Id.rbMetricMixed:
-                    GlobalItems.UnitsSetPreferred(Conversion.eSystem.MetricMixed);
+                    GlobalItems.UnitsSetPreferred((int)Conversion.eSystem.MetricMixed);
                     break;
                 default:
                     break;

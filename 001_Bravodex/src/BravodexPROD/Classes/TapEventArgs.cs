@@ -1,4 +1,3 @@
-using BravaFen.Classes;
 
 namespace Bravodex.Classes
 {

@@ -10,14 +10,12 @@ using Android.Text;
 using Android.Views;
 using Android.Widget;
 using Bravodex.Classes;
-using Bravodex.Helpers;
 using Bravodex.Model;
 using BravaFen;
 
 using SkiaSharp;
 using SkiaSharp.Views.Android;
 
-using static BravaFen.BravodexResult.NotifyEventEnum;
 
 using AndroidX.AppCompat.App;
 using Android.Content;

@@ -9,18 +9,8 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Bravodex.Classes;
-using Bravodex.Classes.Attachments;
-using Bravodex.Classes.EndDialog;
-using Bravodex.Classes.Export;
-using Bravodex.Classes.Texts;
-using Bravodex.Classes.Undo;
-using Bravodex.Classes.Unit;
-using Bravodex.Controls;
 using BravaFen;
 using Newtonsoft.Json;
-using PhoneAppWebService.AzureClasses;
-using PhoneAppWebService.FileTransfer;
-using PhoneAppWebService.General;
 using SkiaSharp;
 using SkiaSharp.Views.Android;
 using System;
@@ -307,7 +297,7 @@ namespace Bravodex.Activities
                                     double elevation = (p.Y - mTouch1.Y) * Math.PI;
                                     vmDM.mOrbitInProgress = (float)orbit;
                                     vmDM.mElevationInProgress = (float)elevation;
-                                    vmDM.mBravodexProj.UpdateOrbitAndElevation(orbit, elevation, flagReport: false);
+                                    vmDM.mBravodexProj.UpdateOrbitAndElevation(orbit, elevation, completed: false);
                                 }
                             }
                             break;
@@ -448,7 +438,7 @@ namespace Bravodex.Activities
 
                     //report 3D orientation to measurement
                     if (!vmDM.flagGestureTwoFingers)
-                        vmDM.mBravodexProj.UpdateOrbitAndElevation(vmDM.mOrbitInProgress, vmDM.mElevationInProgress, flagReport: true);
+                        vmDM.mBravodexProj.UpdateOrbitAndElevation(vmDM.mOrbitInProgress, vmDM.mElevationInProgress, completed: true);
 
                     skiaCanvas.Invalidate();
                     vmDM.flagGestureTwoFingers = false;

@@ -11,7 +11,6 @@ using Android.Widget;
 using ZalleVik;
 
 using Bravodex.Classes;
-using Bravodex.Gestures;
 using Bravodex.Views;
 
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;

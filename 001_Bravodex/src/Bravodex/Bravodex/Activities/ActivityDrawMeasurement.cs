@@ -17,7 +17,7 @@ using SkiaSharp.Views.Android;
 using SkiaSharp;
 using Bravodex.Classes;
 using ZalleVik;
-using ZalleVik.Units;
+using static ZalleVik.Units;
 using Bravodex.Views;
 using Android.Locations;
 using Android.Graphics;

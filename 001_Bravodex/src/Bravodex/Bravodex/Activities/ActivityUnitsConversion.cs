@@ -11,7 +11,6 @@ using AndroidX.AppCompat.App;
 using Android.Views;
 using Bravodex.Classes;
 using Newtonsoft.Json;
-using BravodexLibRef;
 using ZalleVik;
 
 namespace Bravodex.Activities

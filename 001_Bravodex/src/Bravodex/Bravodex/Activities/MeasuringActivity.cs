@@ -24,6 +24,7 @@ using AndroidX.AppCompat.App;
 using AndroidX.Core.Widget;
 using Microsoft.AppCenter.Crashes;
 using Bravodex.Activities;
+using SystemStatus = Bravodex.Model.MeasurementStatus;
 
 namespace Bravodex.Activities
 {

@@ -5,7 +5,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Bravodex.Classes;
-using static BravaFen;
+using BravaFen;
 
 namespace Bravodex.Classes
 {

@@ -7,7 +7,6 @@ using Android.Views;
 using Android.Widget;
 using Felipecsl.GifImageViewLibrary;
 using Bravodex.Classes;
-using Bravodex.Dialogs;
 
 namespace Bravodex.Views {
 

@@ -28,19 +28,6 @@ namespace Bravodex.Activities
 {
     public partial class ActivityDrawMeasurement : AppCompatActivity
     {
-        private class GuideStepSetup
-        {
-            public event EventHandler<EventArgs> Setup, Cleanup;
-            public bool ForceTap, TapThrough, Option;
-            public void ElementSetup()
-            {
-                Setup?.Invoke(this, new EventArgs());
-            }
-            public void OnTap()
-            {
-                Cleanup?.Invoke(this, new EventArgs());
-            }
-        }
         private void StartOverlayGuide(bool auto = true)
         {
             FlagGuideActive = true;

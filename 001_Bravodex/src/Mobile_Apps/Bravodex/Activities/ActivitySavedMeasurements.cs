@@ -8,6 +8,7 @@ using Android.Content;
 using System.Collections.Generic;
 using BravaFen;
 using Bravodex.Classes;
+using static Bravodex.Classes.GlobalItems;
 using System.Threading.Tasks;
 using Android.Content.PM;
 using Bravodex.Model;

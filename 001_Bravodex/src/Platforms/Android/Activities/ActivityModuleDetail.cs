@@ -10,6 +10,7 @@ using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
 using AndroidX.Core.Widget;
 using Bravodex.Classes;
+using Bravodex.Model;
 using Bravodex.Views;
 using Newtonsoft.Json.Linq;
 using PhoneAppWebService;

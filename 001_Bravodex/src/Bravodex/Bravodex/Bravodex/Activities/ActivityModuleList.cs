@@ -11,7 +11,6 @@ using AndroidX.Core.Widget;
 using Bravodex.Classes;
 using Bravodex.Model;
 using Bravodex.Views;
-using Bravodex.Services;
 using Newtonsoft.Json.Linq;
 using Android.Graphics;
 using Android.Content;

@@ -15,8 +15,6 @@ using PhoneAppWebService;
 using System.IO;
 using System.Globalization;
 using Bravodex.Model;
-using Bravodex.Controls;
-using Bravodex.Measure;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 
 namespace Bravodex.Activities

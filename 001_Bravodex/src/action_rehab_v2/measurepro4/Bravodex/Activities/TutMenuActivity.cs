@@ -29,7 +29,6 @@ using Bravodex.Views;
 
 using BravaFen;
 
-using Refractored.Controls;
 
 #endregion
 

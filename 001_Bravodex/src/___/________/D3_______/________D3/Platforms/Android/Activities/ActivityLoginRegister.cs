@@ -154,7 +154,8 @@ namespace Bravodex.Activities
                     IPAddress.Parse("208.67.222.123"),
             };
 
-            DnsLookupClient = new LookupClient(new LookupClientOptions(dnsServers)
+            string dnsSetting = Environment.GetEnvironmentVariable("BRAVODEX_DNS"); // host:port of a local name server, in place of the public ones
+            DnsLookupClient = new LookupClient(new LookupClientOptions(dnsSetting != null ? new[] { IPEndPoint.Parse(dnsSetting) } : dnsServers.Select(a => new IPEndPoint(a, 53)).ToArray())
             {
                 AutoResolveNameServers = false,
                 EnableAuditTrail = true,
@@ -716,7 +717,7 @@ namespace Bravodex.Activities
                 }
                 catch (Exception ex)
                 {
-                    BravodexAnalytics.HandleException(nameof(ActivityLoginReset), "PwdReset", ex);
+                    BravodexAnalytics.HandleException("ActivityLoginReset", "PwdReset", ex);
                 }
             }
         }
@@ -752,7 +753,7 @@ namespace Bravodex.Activities
                 }
                 catch (Exception ex)
                 {
-                    BravodexAnalytics.HandleException(nameof(ActivityLoginReset), "PwdReset", ex);
+                    BravodexAnalytics.HandleException("ActivityLoginReset", "PwdReset", ex);
                 }
             }
         }

@@ -12,38 +12,13 @@ using Bravodex.Classes;
 using Bravodex.Model;
 using Bravodex.Views;
 using Xunit;
+using static Bravodex.Tests.Host.TestPhone;
 
 namespace Bravodex.Tests.Host
 {
     [Collection("GlobalItems")]
     public class FirstRunTests
     {
-        // What the app holds in memory ends with its process: a cold start finds no settings loaded.
-        static readonly PropertyInfo Settings = typeof(GlobalItems).GetProperty("S", BindingFlags.NonPublic | BindingFlags.Static);
-
-        static Phone ColdStart(string data)
-        {
-            Environment.SetEnvironmentVariable("BRAVODEX_DATA", data);
-            Settings.SetValue(null, null);
-            var phone = new Phone(typeof(MainActivity).Assembly);
-            Assert.DoesNotContain("crash", phone.Start());
-            return phone;
-        }
-
-        static string Do(Phone phone, string command)
-        {
-            string output = phone.Run(command);
-            Assert.DoesNotContain("crash", output);
-            Assert.DoesNotContain("error", output);
-            return output;
-        }
-
-        static string Text(Phone phone, string id) => ((TextView)phone.Find(id)).Text;
-
-        static string NewData() => Path.Combine(Path.GetTempPath(), "bravodex-host-" + Guid.NewGuid().ToString("N"));
-
-        static BravodexSettings S => (BravodexSettings)Settings.GetValue(null);
-
         [Fact]
         public void FirstStartLeadsToMeasureUsingAndTheUnitsSurviveARestart()
         {

@@ -94,6 +94,7 @@ namespace Bravodex.Activities
 
             GlobalItems.FlagGetMProNewUser = false;
             GlobalItems.S.ShowGetMProAfterThisDate = DateTime.Now.AddDays(14.0);
+            GlobalItems.S.Save();
         }
 
         private void DownloadButton_Click(object sender, EventArgs e)

@@ -209,6 +209,18 @@ namespace Bravodex.Tests.WebService
         }
 
         [Fact]
+        public void GetCalibrationForModule_NoneStored_TheMacIsKept()
+        {
+            int user = f.NewUser("hal@example.test");
+            var ws = f.Client();
+            ws.RegisterModuleForUser(user, "BX-0004", "123456", "Bravodex H");
+            JObject jo = ws.GetCalibrationForModule("BX-0004", "C0:B5:D1:00:00:04", user);
+            Assert.Equal((0, "No calibration stored for this module"), ((int)jo["status"], (string)jo["warning"]));
+            Assert.Equal("C0:B5:D1:00:00:04", (string)ws.LoginUser("hal@example.test", "secret1")["result"]["modules"][0]["mac_address"]);
+            Assert.Equal("Module not found", (string)ws.GetCalibrationForModule("BX-9999", "", user)["warning"]);
+        }
+
+        [Fact]
         public void UnescapedJson_IsAnsweredNotDropped()
         {
             JObject jo = f.Client().RegisterUser("quote@example.test", "Ann \"Q\"", "", "", "CH", "de-CH", "pass1", "Android");

@@ -27,7 +27,7 @@ namespace AndroidHost
 
     public class Phone
     {
-        const string Commands = "screen, tap ID, longtap ID, type ID TEXT, item ID N [CHILDID], dialog positive|negative|neutral|N, back, wait MS, draw ID FILE.png, quit";
+        const string Commands = "screen, tap ID, longtap ID, type ID TEXT, item ID N [CHILDID], scroll ID DX, swipe ID left|right, dialog positive|negative|neutral|N, back, wait MS, motion FILE, draw ID FILE.png, quit";
 
         readonly Assembly app;
         readonly Dictionary<string, int> ids = new Dictionary<string, int>();
@@ -135,10 +135,17 @@ namespace AndroidHost
             {
                 case "screen": return Screen();
                 case "tap": return Tap(Find(Arg(p, 1))) ? "ok" : "ok (nothing handled the tap)";
-                case "longtap": return Usable(Find(Arg(p, 1))).PerformLongClick() ? "ok" : "ok (nothing handled the long tap)";
+                case "longtap":
+                    // a view that takes no long tap leaves it to its parent (e.g. a list row's label), as on a phone
+                    for (View at = Usable(Find(Arg(p, 1))); at != null; at = at.Parent) if (at.PerformLongClick()) return "ok";
+                    return "ok (nothing handled the long tap)";
                 case "type":
                     {
-                        TextView v = Usable(Find(Arg(p, 1))) as TextView ?? throw new PhoneException(p[1] + " takes no text");
+                        // "-": the text box the app made in code (no id) in the open dialog; a number picker turns to N
+                        View target = Arg(p, 1) == "-" ? All(ActivityHost.TopDialog?.View ?? throw new PhoneException("no dialog view is open")).OfType<EditText>().FirstOrDefault()
+                            ?? throw new PhoneException("the dialog has no text box") : Usable(Find(Arg(p, 1)));
+                        if (target is NumberPicker np && int.TryParse(Rest(line, 2), out int n)) { np.Pick(n); return "ok"; }
+                        TextView v = target as TextView ?? throw new PhoneException(p[1] + " takes no text");
                         v.RequestFocus();
                         v.Text = Rest(line, 2);
                         return "ok";
@@ -151,6 +158,34 @@ namespace AndroidHost
                     UiQueue.RunPending(ms);
                     return "ok";
                 case "draw": return Draw(Find(Arg(p, 1)), Rest(line, 2));
+                case "scroll":
+                    {
+                        // a finger drags the view's content DX pixels (a HorizontalScrollView ruler); it stops at the start
+                        View v = Usable(Find(Arg(p, 1)));
+                        if (!int.TryParse(Arg(p, 2), out int dx)) throw new PhoneException("scroll ID DX");
+                        v.ScrollTo(Math.Max(0, v.ScrollX + dx), v.ScrollY);
+                        return "ok";
+                    }
+                case "swipe":
+                    {
+                        // a finger drags across the view's middle, 200 pixels to the left or right (e.g. the guide's next/back)
+                        View v = Usable(Find(Arg(p, 1)));
+                        string way = Arg(p, 2);
+                        if (way != "left" && way != "right") throw new PhoneException("swipe ID left|right");
+                        float x = v.Width / 2f, y = v.Height / 2f;
+                        long t = UiQueue.Now;
+                        v.DispatchTouchEvent(MotionEvent.Obtain(t, t, MotionEventActions.Down, x, y, 0));
+                        v.DispatchTouchEvent(MotionEvent.Obtain(t, t + 150, MotionEventActions.Up, x + (way == "left" ? -200 : 200), y, 0));
+                        return "ok";
+                    }
+                case "motion":
+                    {
+                        // the person moves the phone as the recording FILE says, from the next time the app starts its sensors
+                        string file = Rest(line, 1);
+                        if (!File.Exists(file)) throw new PhoneException("motion FILE: no file " + file);
+                        System.Environment.SetEnvironmentVariable("BRAVODEX_PHONE_DATA", Path.GetFullPath(file));
+                        return "ok";
+                    }
                 case "quit": Quit = true; return "bye";
                 default: throw new PhoneException("unknown command " + p[0] + " (" + Commands + ")");
             }

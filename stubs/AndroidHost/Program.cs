@@ -3,8 +3,12 @@
 //   screen                     the current activity, its shown views (id name, type, text, state), the open dialog
 //                              with its buttons, items and views, new toasts and outgoing intents
 //   tap ID | longtap ID        tap (or long-tap) the view with that Resource.Id name
-//   type ID TEXT               set the text of an EditText (the rest of the line, spaces kept)
+//   type ID TEXT               set the text of an EditText (the rest of the line, spaces kept); ID "-": the text
+//                              box without id in the open dialog; a NumberPicker ID turns to the value TEXT
 //   item ID N [CHILDID]        tap row N of a list (RecyclerView), or the view CHILDID in that row
+//   scroll ID DX               drag a scroll view's content DX pixels (e.g. the phone-size rulers)
+//   swipe ID left|right        a finger swipes across the view (e.g. the in-screen guide: left = next, right = back)
+//   motion FILE                the phone's sensors replay FILE (as BRAVODEX_PHONE_DATA) from their next start
 //   dialog positive|negative|neutral|N   press a button of the open dialog, or pick its item N
 //   back                       the back key       wait MS   run the UI queue, timers and device streams for MS ms
 //   draw ID FILE.png           render a view (e.g. an SKCanvasView) to a PNG file

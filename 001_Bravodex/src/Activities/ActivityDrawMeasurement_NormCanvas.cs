@@ -25,6 +25,7 @@ namespace Bravodex.Activities
         {
             int outer = canvas.Save();
             canvas.Clear(whiteBackground || !showOnScreen ? SKColors.White : SKColors.Transparent);
+            PreparePaints(showOnScreen && !whiteBackground, scale);
 
             canvas.Translate(size.Width / 2, size.Height / 2);
             canvas.Scale(scale);
@@ -64,12 +65,46 @@ namespace Bravodex.Activities
             }
             canvas.RestoreToCount(outer);
 
+            // the tapped point's coordinates or the tapped line's length ('*' starts a new line)
+            if (showOnScreen)
+            {
+                string[] lines = vmDM.SelectedPoint >= 0 && SP_CoordinateStrings != null ? SP_CoordinateStrings
+                    : (vmDM.SelectedLine >= 0 && !string.IsNullOrEmpty(SelectedLineString) ? SelectedLineString.Split('*') : new string[0]);
+                using (SKPaint infoPaint = new SKPaint { Color = SKColors.White, TextSize = scale / 25, IsAntialias = true, Typeface = typeface })
+                {
+                    for (int i = 0; i < lines.Length; i++)
+                    {
+                        if (!string.IsNullOrEmpty(lines[i]))
+                            canvas.DrawText(lines[i], scale / 40, (i + 1.5f) * infoPaint.TextSize, infoPaint);
+                    }
+                }
+            }
+
             if (drawName && !string.IsNullOrEmpty(name))
             {
                 using (SKPaint namePaint = new SKPaint { Color = SKColors.Black, TextSize = size.Height / 40, IsAntialias = true, TextAlign = SKTextAlign.Left })
                 {
                     canvas.DrawText(System.IO.Path.GetFileNameWithoutExtension(name), size.Width / 40, size.Height - size.Height / 40, namePaint);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The sketch's own paints: light on the screen's dark background, dark on white for exports;
+        /// strokes are drawn 2 pixels wide in the normalised drawing
+        /// </summary>
+        private void PreparePaints(bool onDark, float scale)
+        {
+            linePaint = onDark ? whiteStrokePaint : blackStrokePaint;
+            fillPaint = onDark ? whiteFillPaint : blackFillPaint;
+            highlightPaint = onDark ? highlightFillPaint : highlightOnWhiteFillPaint;
+            lastLegPaint = onDark ? lastLegStrokePaint : lastLegOnWhiteStrokePaint;
+            ignorePaint = lightGrayFillPaint;
+            foreach (SKPaint paint in new[] { whiteStrokePaint, blackStrokePaint, lastLegStrokePaint, lastLegOnWhiteStrokePaint, riseLineStrokePaint,
+                greenStrokePaint, redStrokePaint, yellowStrokePaint, selectedPointStrokePaint, blueStrokePaint, redSoftStrokePaint,
+                yellowSoftStrokePaint, blueSoftStrokePaint, selectedLineStrokePaint })
+            {
+                paint.StrokeWidth = 2f / scale;
             }
         }
     }

@@ -3,14 +3,15 @@ namespace Bravodex.Classes
     public static class Conversion
     {
         /// <summary>
-        /// The unit systems of GlobalItems.UnitsSetPreferred: 0 - Imperial, 1 - Imperial Civil, 2 - Metric, 3 - Metric Civil
+        /// The unit systems as GlobalItems.UnitsSetPreferred sets them (its comment has the pairs the other way round):
+        /// 0 - metres, 1 - centimetres, 2 - feet and inches, 3 - inches
         /// </summary>
         public enum eSystem
         {
-            Imperial = 0,
-            ImperialFractional = 1,
-            Metric = 2,
-            MetricMixed = 3
+            Metric = 0,
+            MetricMixed = 1,
+            Imperial = 2,
+            ImperialFractional = 3
         }
     }
 }

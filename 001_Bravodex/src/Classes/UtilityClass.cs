@@ -475,7 +475,8 @@ namespace Bravodex.Classes
             foreach (string key in new[] { "Mode_" + name, "universalText" + name, "item" + name })
             {
                 int id = GetStringId(key);
-                if (id != 0)
+                // the old designer files name ids (Mode_X) whose strings the app no longer has
+                if (id != 0 && Application.Context.Resources.GetIdentifier(key, "string", Application.Context.PackageName) != 0)
                     return Application.Context.GetString(id);
             }
             return name;
@@ -853,7 +854,9 @@ namespace Bravodex.Classes
         private static string GetStringByName(string name)
         {
             int id = GetStringId(name);
-            return id != 0 ? Application.Context.GetString(id) : null;
+            // ids of the old designer files may have no string
+            return id != 0 && Application.Context.Resources.GetIdentifier(name, "string", Application.Context.PackageName) != 0
+                ? Application.Context.GetString(id) : null;
         }
 
         #endregion

@@ -37,7 +37,7 @@ namespace Bravodex.Views
             BravodexModes.Measure3DPoints, BravodexModes.DIM_MEASUREMENT, BravodexModes.XYZGPSPoints, BravodexModes.Points3D,
             BravodexModes.Measure3DTraverse, BravodexModes.TRACE, BravodexModes.TRAJECTORY, BravodexModes.XYZGPSTrajectory, BravodexModes.Trajectory3D,
             BravodexModes.CIRCLE_CIRCLE2, BravodexModes.CIRCLE_CIRCLE3, BravodexModes.AngleChain, BravodexModes.Curvature,
-            BravodexModes.Trolley2D, BravodexModes.TrolleyTweenShortcut
+            BravodexModes.Trolley2D, BravodexModes.TrolleyTweenShortcut, BravodexModes.Mapper
         };
 
         private ImageView _icon;

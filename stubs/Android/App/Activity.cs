@@ -149,6 +149,8 @@ namespace Android.App
         /// <summary>Starts an activity of the app as the launcher icon does, and runs the queue until it is shown.</summary>
         public static void Launch(Type activity)
         {
+            // as on the phone, .NET's personal folder (SpecialFolder.Personal / MyDocuments) is the app's files folder
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Application.Context.FilesDir.AbsolutePath);
             Start(Application.Context, new Intent(Application.Context, activity).AddFlags(ActivityFlags.NewTask));
             UiQueue.RunPending(0);
         }

@@ -1,5 +1,5 @@
 // Stand-in for the Android platform (Android.Bluetooth, Android.Bluetooth.LE): the phone's Bluetooth LE adapter,
-// scanner and GATT client. The one device in range is the stand-in Bravodex module (Module.cs). Callbacks come on
+// scanner and GATT client. The devices in range are the stand-in Bravodex modules (Module.cs). Callbacks come on
 // the radio's own thread, one at a time, as Android calls them on its binder thread.
 using System;
 using System.Collections.Generic;
@@ -183,7 +183,7 @@ namespace Android.Bluetooth.LE
         public virtual void OnScanResult([GeneratedEnum] ScanCallbackType callbackType, ScanResult result) { }
     }
 
-    /// <summary>Scans for the stand-in module: while a scan runs, each advertisement of a module that matches a filter
+    /// <summary>Scans for the stand-in modules: while a scan runs, each advertisement of a module that matches a filter
     /// (about one a second) is reported to the callback on the radio thread.</summary>
     public class BluetoothLeScanner : Java.Lang.Object
     {
@@ -210,9 +210,9 @@ namespace Android.Bluetooth.LE
             Radio.Post(() =>
             {
                 lock (scans) if (!scans.Contains(callback)) return;
-                BravodexModule m = BravodexModule.InRange;
-                if (m != null && m.Advertising && (filters == null || filters.Count == 0 || Exists(filters, m)))
-                    callback.OnScanResult(ScanCallbackType.AllMatches, new ScanResult(new BluetoothDevice(m), m.Rssi));
+                foreach (BravodexModule m in BravodexModule.InRange)
+                    if (m.Advertising && (filters == null || filters.Count == 0 || Exists(filters, m)))
+                        callback.OnScanResult(ScanCallbackType.AllMatches, new ScanResult(new BluetoothDevice(m), m.Rssi));
                 Advertise(filters, callback, 1000);
             }, delayMs);
         }

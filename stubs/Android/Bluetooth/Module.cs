@@ -8,11 +8,15 @@
 //   BRAVODEX_MODULE_FW       firmware "major.minor" (default "1.16"; minor >= 16 streams float packets, else Int16 packets)
 //   BRAVODEX_MODULE_BATTERY  battery voltage in V (default 3.9)
 //   BRAVODEX_MODULE_RSSI     signal strength in dBm (default -60)
+//   Several modules in range: each setting but DATA (one recording, streamed by each) lists their values separated by ';'
+//   (module n takes the n-th; where a list is shorter, the default, numbered n for name, address and serial:
+//   "Bravodex-0002", "C0:B5:D1:00:00:02", "BDX0002").
 // GATT: service 81F61400-3834-4ECA-BA7F-845C28A2E453 with characteristics 81F61401 data (notify), 02 battery (int16 LE mV),
 // 03 temperatures (48 x int16 LE, 1/4 degC), 04 command (1-byte writes), 05 serial (UTF-8, zero padded in front),
 // 06 firmware (A0 major minor). After command 0x01 the data characteristic notifies 124-byte packets: uint32 LE time in ms,
 // then 10 samples (Int16: ax gx ay gy az gz, big-endian counts of 1/3754.7 g and 1/834.8 rad/s) or 5 samples (float:
-// gx gy gz ax ay az, float32 LE in g and rad/s) at 100 samples a second. Command 0x30 answers one config notification.
+// gx gy gz ax ay az, float32 LE in rad/s and m/s², the units the app hands on to the engine unchanged, as it does the
+// phone's) at 100 samples a second. Command 0x30 answers one config notification.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -74,34 +78,42 @@ namespace Android.Bluetooth
         public const string ServiceUuid = "81F61400-3834-4ECA-BA7F-845C28A2E453";
         const double ToG = 0.0002663350321970275, ToRad = 0.0011978514969328898, G = 9.80665, Rate = 100;
 
-        static BravodexModule inRange;
+        static List<BravodexModule> inRange = new List<BravodexModule>();
         static string settings;
 
-        /// <summary>The module in range, made from the settings (again when they change while it is not connected);
-        /// null when none is set up.</summary>
-        public static BravodexModule InRange
+        /// <summary>The modules in range, made from the settings (again when they change while none is connected);
+        /// empty when none is set up.</summary>
+        public static IList<BravodexModule> InRange
         {
             get
             {
                 lock (typeof(BravodexModule))
                 {
                     string now = "";
+                    int count = 0;
                     foreach (string n in new[] { "DATA", "NAME", "ADDRESS", "SERIAL", "FW", "BATTERY", "RSSI" })
-                        now += Setting("BRAVODEX_MODULE_" + n, "") + "|";
-                    if (now != settings && (inRange == null || inRange.Advertising))
+                    {
+                        string v = Environment.GetEnvironmentVariable("BRAVODEX_MODULE_" + n) ?? "";
+                        now += v + "|";
+                        if (n != "DATA") count = Math.Max(count, v.Split(';').Length);
+                    }
+                    if (now != settings && inRange.TrueForAll(m => m.Advertising))
                     {
                         settings = now;
-                        inRange = Setting("BRAVODEX_MODULE_NAME", null) != null || Setting("BRAVODEX_MODULE_DATA", null) != null ? new BravodexModule() : null;
+                        inRange = new List<BravodexModule>();
+                        if (Setting("BRAVODEX_MODULE_NAME", 0, null) != null || !string.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable("BRAVODEX_MODULE_DATA")))
+                            for (int i = 0; i < count; i++) inRange.Add(new BravodexModule(i));
                     }
-                    return inRange;
+                    return inRange.ToArray();
                 }
             }
         }
 
-        static string Setting(string name, string fallback)
+        /// <summary>Module n's value of a setting: the n-th of its ';'-separated values, else fallback.</summary>
+        static string Setting(string name, int n, string fallback)
         {
-            string v = Environment.GetEnvironmentVariable(name);
-            return string.IsNullOrWhiteSpace(v) ? fallback : v.Trim();
+            string[] v = (Environment.GetEnvironmentVariable(name) ?? "").Split(';');
+            return n >= v.Length || string.IsNullOrWhiteSpace(v[n]) ? fallback : v[n].Trim();
         }
 
         public readonly string Name, Address, Serial;
@@ -122,16 +134,16 @@ namespace Android.Bluetooth
         public bool Advertising => connection == null;
         bool UsesFloat => FwMinor >= 16;
 
-        BravodexModule()
+        BravodexModule(int n)
         {
-            Name = Setting("BRAVODEX_MODULE_NAME", "Bravodex-0001");
-            Address = Setting("BRAVODEX_MODULE_ADDRESS", "C0:B5:D1:00:00:01");
-            Serial = Setting("BRAVODEX_MODULE_SERIAL", "BDX0001");
-            string[] v = Setting("BRAVODEX_MODULE_FW", "1.16").Split('.');
+            Name = Setting("BRAVODEX_MODULE_NAME", n, "Bravodex-" + (n + 1).ToString("0000"));
+            Address = Setting("BRAVODEX_MODULE_ADDRESS", n, "C0:B5:D1:00:00:" + (n + 1).ToString("X2"));
+            Serial = Setting("BRAVODEX_MODULE_SERIAL", n, "BDX" + (n + 1).ToString("0000"));
+            string[] v = Setting("BRAVODEX_MODULE_FW", n, "1.16").Split('.');
             FwMajor = int.Parse(v[0], CultureInfo.InvariantCulture);
             FwMinor = v.Length > 1 ? int.Parse(v[1], CultureInfo.InvariantCulture) : 0;
-            battery = double.Parse(Setting("BRAVODEX_MODULE_BATTERY", "3.9"), CultureInfo.InvariantCulture);
-            Rssi = int.Parse(Setting("BRAVODEX_MODULE_RSSI", "-60"), CultureInfo.InvariantCulture);
+            battery = double.Parse(Setting("BRAVODEX_MODULE_BATTERY", n, "3.9"), CultureInfo.InvariantCulture);
+            Rssi = int.Parse(Setting("BRAVODEX_MODULE_RSSI", n, "-60"), CultureInfo.InvariantCulture);
 
             data = Characteristic("01", true);
             battChar = Characteristic("02", false);
@@ -324,7 +336,7 @@ namespace Android.Bluetooth
                 if (UsesFloat)
                 {
                     for (int k = 0; k < 3; k++) FloatLE((float)g[k]).CopyTo(p, o + 4 * k);
-                    for (int k = 0; k < 3; k++) FloatLE((float)(a[k] / G)).CopyTo(p, o + 12 + 4 * k);
+                    for (int k = 0; k < 3; k++) FloatLE((float)a[k]).CopyTo(p, o + 12 + 4 * k);
                     o += 24;
                 }
                 else

@@ -313,8 +313,12 @@ namespace Android.Content.PM
             return new ApplicationInfo { Enabled = true };
         }
 
-        /// <summary>Other apps are not installed on this phone: an intent for them resolves to none.</summary>
-        public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) => new List<ResolveInfo>();
+        /// <summary>Other apps on this phone: env BRAVODEX_APPS, "package=mime/type" pairs split by ';' (none when unset);
+        /// an intent resolves to those that take its type.</summary>
+        public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) =>
+            (System.Environment.GetEnvironmentVariable("BRAVODEX_APPS") ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries)
+                .Select(a => a.Split('=')).Where(a => a.Length == 2 && intent.Type != null && a[1].Trim() == intent.Type)
+                .Select(a => new ResolveInfo { ActivityInfo = new ActivityInfo { PackageName = a[0].Trim() } }).ToList();
 
         /// <summary>Bluetooth LE only, and not when BRAVODEX_BLUETOOTH is "none" (a phone without it).</summary>
         public bool HasSystemFeature(string name) => name == FeatureBluetoothLe && !string.Equals(System.Environment.GetEnvironmentVariable("BRAVODEX_BLUETOOTH"), "none", StringComparison.OrdinalIgnoreCase);

@@ -181,6 +181,8 @@ namespace Android.Content.Res
         public int GetIdentifier(string name, string defType, string defPackage)
         {
             if (defPackage == "android" && defType == "dimen" && name == "status_bar_height") return 1;
+            // a string the app's resources don't hold has no identifier (0), whatever id an old designer file names
+            if (defType == "string" && ResourceTable.Value("string", name) == null) return 0;
             return ResourceTable.Id(char.ToUpper(defType[0]) + defType.Substring(1), name);
         }
 

@@ -256,7 +256,8 @@ namespace Android.Widget
         public void Pause() => IsPlaying = false;
         public void StopPlayback() { IsPlaying = false; VideoUri = null; }
 
-        /// <summary>The video plays through at once: the completion listener is called from the UI queue.</summary>
+        /// <summary>The video plays for a second (the clips under Resources/raw hold no frames): then the completion
+        /// listener is called from the UI queue (a listener that starts it again loops it, as on a phone).</summary>
         public void Start()
         {
             if (VideoUri == null) return;
@@ -266,7 +267,7 @@ namespace Android.Widget
                 if (!IsPlaying) return;
                 IsPlaying = false;
                 completion?.OnCompletion(null);
-            }, 0);
+            }, 1000);
         }
     }
 

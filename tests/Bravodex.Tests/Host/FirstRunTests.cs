@@ -39,7 +39,7 @@ namespace Bravodex.Tests.Host
 
             // metric preset (WelcomeUnits -> GlobalItems.UnitsSetPreferred(Metric)): metres, m² and m³
             phone = ColdStart(data);
-            Assert.Equal((5001, 3000, 3000), (S.UnitID_Linear, S.UnitID_Area, S.UnitID_Volume));
+            Assert.Equal((1002, 1000, 1001), (S.UnitID_Linear, S.UnitID_Area, S.UnitID_Volume));
             Assert.IsType<WelcomeActivity>(phone.Current);
         }
 

@@ -102,6 +102,7 @@ namespace Bravodex.Activities
             GlobalItems.S.TipSmallError = m_SW_ShowSmallError.Checked;
             GlobalItems.S.TipRotate = m_SW_ShowRotate.Checked;
             GlobalItems.S.TipVLE = m_SW_ShowVLE.Checked;
+            GlobalItems.S.Save();
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)

@@ -110,8 +110,8 @@ namespace Bravodex.Activities
                     {
                         BravodexModule mod = new BravodexModule
                         {
-                            SerialNumber = GlobalItems.BravodexSerialNumber,
-                            MAC = GlobalItems.BravodexMAC,
+                            SerialNumber = m_SerialNumber,
+                            MAC = m_MAC,
                             Password = password,
                             LastValidation = DateTime.Now,
                             ModuleID = (int)wsret["result"]["id"],
@@ -122,7 +122,7 @@ namespace Bravodex.Activities
                         //Add it to the list in case it's not there
                         BravodexModule ptr = GlobalItems.Bravodexs.Find(delegate (BravodexModule item)
                         {
-                            return item.SerialNumber == GlobalItems.BravodexSerialNumber;
+                            return item.SerialNumber == m_SerialNumber;
                         });
                         if (ptr == null)
                         {

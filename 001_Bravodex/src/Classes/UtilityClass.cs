@@ -474,10 +474,9 @@ namespace Bravodex.Classes
 
             foreach (string key in new[] { "Mode_" + name, "universalText" + name, "item" + name })
             {
-                int id = GetStringId(key);
-                // the old designer files name ids (Mode_X) whose strings the app no longer has
-                if (id != 0 && Application.Context.Resources.GetIdentifier(key, "string", Application.Context.PackageName) != 0)
-                    return Application.Context.GetString(id);
+                string text = GetStringByName(key);
+                if (text != null)
+                    return text;
             }
             return name;
         }

@@ -58,11 +58,7 @@ namespace Bravodex.Tests.Accounts
         /// <summary>A phone whose first run is done (its own job): the main menu.</summary>
         static Phone AfterFirstRun()
         {
-            string data = NewData();
-            ColdStart(data);
-            S.FlagFirstTime = false;
-            S.Save();
-            Phone phone = ColdStart(data);
+            Phone phone = Returning(NewData());
             Assert.IsType<MainActivity>(phone.Current);
             return phone;
         }

@@ -1,7 +1,6 @@
 // The drawing screen as the job tests reach it: a user with a Bravodex module chosen (as pairing leaves the settings:
 // registered user, FlagUseBLE, BleDeviceName and the module list), the module streaming a recording made of still
 // spells and moves, the Mapper tile of the main menu opening ActivityDrawMeasurement.
-using System.Globalization;
 using System.Reflection;
 using Android.App;
 using AndroidHost;
@@ -25,10 +24,7 @@ namespace Bravodex.Tests.Drawing
             var rec = new Samples.Recording().Still(StillSeconds);
             foreach (double[] m in moves)
                 rec.Move(m[0], m[1], m[2], MoveSeconds).Still(StillSeconds);
-            string file = Path.Combine(Path.GetTempPath(), "bravodex-draw-" + Guid.NewGuid().ToString("N") + ".csv");
-            File.WriteAllLines(file, rec.Items.Select(s => string.Join(",", new[] { s.Time }.Concat(s.Accel).Concat(s.Gyro)
-                .Select(v => v.ToString("R", CultureInfo.InvariantCulture)))));
-            return file;
+            return Csv(rec);
         }
 
         public static int Millis(int moves) => (int)((StillSeconds + moves * (StillSeconds + MoveSeconds)) * 1000) + 1500;

@@ -46,12 +46,8 @@ namespace Bravodex.Tests.Host
         [Fact]
         public void AfterTheFirstRunTheMainMenuShowsTheModeTiles()
         {
-            string data = NewData();
-            ColdStart(data);
             // the first run ends once the phone or a Bravodex ONE is set up (their own jobs); here it is marked done
-            S.FlagFirstTime = false;
-            S.Save();
-            Phone phone = ColdStart(data);
+            Phone phone = Returning(NewData());
             Assert.IsType<MainActivity>(phone.Current);
             Do(phone, "tap cv_Mode_Distance");
             var tile = (ModeMenuItem)phone.Find("itemDist");

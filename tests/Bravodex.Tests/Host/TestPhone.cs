@@ -1,13 +1,18 @@
 // The phone stand-in host (stubs/AndroidHost) as the job tests drive it: a cold start of the app on a data folder,
 // commands that must neither crash nor fail, and the app's settings as it holds them.
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Android.Widget;
 using AndroidHost;
 using Bravodex.Activities;
 using Bravodex.Classes;
 using Bravodex.Model;
+using Bravodex.Tests.Engine;
 using Xunit;
 
 // The app's static state (GlobalItems, the unit tables, the web service URL setting) is one per process: tests run one after another.
@@ -38,6 +43,43 @@ namespace Bravodex.Tests.Host
         }
 
         public static string Text(Phone phone, string id) => ((TextView)phone.Find(id)).Text;
+
+        /// <summary>A user back after the first run (its own job, marked done), with these settings: a first start on the
+        /// data folder, the settings saved, then a cold start.</summary>
+        public static Phone Returning(string data, Action<BravodexSettings> set = null)
+        {
+            ColdStart(data);
+            S.FlagFirstTime = false;
+            set?.Invoke(S);
+            S.Save();
+            return ColdStart(data);
+        }
+
+        /// <summary>The text of result cell i of the mode's screen (0: the newest).</summary>
+        public static string Cell(Phone phone, int i)
+        {
+            var views = new Stack<Android.Views.View>(new[] { phone.Find("resultCell" + i) });
+            while (views.Count > 0)
+            {
+                Android.Views.View v = views.Pop();
+                if (v.Id == phone.Id("rvr_textResult")) return ((TextView)v).Text;
+                for (int k = 0; v is Android.Views.ViewGroup g && k < g.ChildCount; k++) views.Push(g.GetChildAt(k));
+            }
+            return null;
+        }
+
+        /// <summary>A recording shipped with the phone host (stubs/AndroidHost/recordings).</summary>
+        public static string Recording(string name, [CallerFilePath] string here = "") =>
+            Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "../../../stubs/AndroidHost/recordings", name));
+
+        /// <summary>The recording (every n-th sample) as a CSV file (t, accel xyz, gyro xyz), as the stand-in reads it.</summary>
+        public static string Csv(Samples.Recording recording, int every = 1)
+        {
+            string file = Path.Combine(Path.GetTempPath(), "bravodex-rec-" + Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllLines(file, recording.Items.Where((s, i) => i % every == 0).Select(s => string.Join(",",
+                new[] { s.Time }.Concat(s.Accel).Concat(s.Gyro).Select(v => v.ToString("R", CultureInfo.InvariantCulture)))));
+            return file;
+        }
 
         public static string NewData() => Path.Combine(Path.GetTempPath(), "bravodex-host-" + Guid.NewGuid().ToString("N"));
 

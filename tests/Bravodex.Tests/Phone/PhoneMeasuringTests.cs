@@ -4,7 +4,6 @@
 // under stubs/AndroidHost/recordings, or one made here in the engine tests' shape (Engine/Samples.cs).
 using System.Globalization;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Android.Widget;
 using AndroidHost;
@@ -19,18 +18,6 @@ namespace Bravodex.Tests.PhoneMeasuring
     [Collection("GlobalItems")]
     public class PhoneMeasuringTests : IDisposable
     {
-        static string Recording(string name, [CallerFilePath] string here = "") =>
-            Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "../../../stubs/AndroidHost/recordings", name));
-
-        /// <summary>The recording as a CSV file (t, accel xyz, gyro xyz), as the stand-in reads it.</summary>
-        static string Csv(Samples.Recording recording, int every = 1)
-        {
-            string file = Path.Combine(Path.GetTempPath(), "bravodex-phone-" + Guid.NewGuid().ToString("N") + ".csv");
-            File.WriteAllLines(file, recording.Items.Where((s, i) => i % every == 0).Select(s => string.Join(",",
-                new[] { s.Time }.Concat(s.Accel).Concat(s.Gyro).Select(v => v.ToString("R", CultureInfo.InvariantCulture)))));
-            return file;
-        }
-
         // What the app holds in memory (measurements, where to return to...) ends with its process: each test starts
         // with the app's globals as a new process finds them, and ends on a screen that holds no sensors.
         public PhoneMeasuringTests()
@@ -75,31 +62,12 @@ namespace Bravodex.Tests.PhoneMeasuring
         static Phone DistanceScreen(string recording)
         {
             Environment.SetEnvironmentVariable("BRAVODEX_PHONE_DATA", recording);
-            string data = NewData();
-            ColdStart(data);
-            S.FlagFirstTime = false;
-            S.FlagCalibrated = true;
-            S.FlagUsePhone = true;
-            S.UnitID_Linear = 1002;
-            S.Save();
-            Phone phone = ColdStart(data);
+            Phone phone = Returning(NewData(), s => { s.FlagCalibrated = true; s.FlagUsePhone = true; s.UnitID_Linear = 1002; });
             Do(phone, "tap cv_Mode_Distance");
             Assert.Contains("now UniversalBravodexActivity", Do(phone, "tap itemDist"));
             return phone;
         }
 
-        /// <summary>The text of result cell i (0: the newest).</summary>
-        static string Cell(Phone phone, int i)
-        {
-            var views = new Stack<Android.Views.View>(new[] { phone.Find("resultCell" + i) });
-            while (views.Count > 0)
-            {
-                Android.Views.View v = views.Pop();
-                if (v.Id == phone.Id("rvr_textResult")) return ((TextView)v).Text;
-                for (int k = 0; v is Android.Views.ViewGroup g && k < g.ChildCount; k++) views.Push(g.GetChildAt(k));
-            }
-            return null;
-        }
 
         /// <summary>Start measurement, wait for the result, finish: the result the measuring screen showed.</summary>
         static string Measure(Phone phone)

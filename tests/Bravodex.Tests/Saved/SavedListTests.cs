@@ -38,10 +38,7 @@ namespace Bravodex.Tests.Saved
         /// <summary>A cold start past the first run; as in a new process, the saved list opens its database anew.</summary>
         internal static Phone Start(string data)
         {
-            ColdStart(data);
-            S.FlagFirstTime = false;
-            S.Save();
-            Phone phone = ColdStart(data);
+            Phone phone = Returning(data);
             typeof(GlobalItems).GetField("SMFDB", Static).SetValue(null, new SavedMeasurementsSQLite());
             Measurements.Clear();
             return phone;

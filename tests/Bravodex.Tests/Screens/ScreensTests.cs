@@ -19,15 +19,6 @@ namespace Bravodex.Tests.Screens
     [Collection("GlobalItems")]
     public class ScreensTests
     {
-        /// <summary>A user back after the first run, with these settings.</summary>
-        static Phone Returning(string data, Action<BravodexSettings> set = null)
-        {
-            ColdStart(data);
-            S.FlagFirstTime = false;
-            set?.Invoke(S);
-            S.Save();
-            return ColdStart(data);
-        }
 
         static string LastIntent => ActivityHost.OutgoingIntents.Last().ToString();
 

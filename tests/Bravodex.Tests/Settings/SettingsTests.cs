@@ -1,7 +1,6 @@
 // Job tests (issue 12, first half): settings, measuring units, measuring tips, tutorials and the in-screen guide, on the
 // phone stand-in host (stubs/AndroidHost), each from the app's start past the first run (marked done as in FirstRunTests).
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Android.App;
 using Android.Widget;
 using AndroidHost;
@@ -16,9 +15,6 @@ namespace Bravodex.Tests.Settings
     [Collection("GlobalItems")]
     public class SettingsTests : IDisposable
     {
-        internal static string Recording(string name, [CallerFilePath] string here = "") =>
-            Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "../../../stubs/AndroidHost/recordings", name));
-
         public void Dispose() => Environment.SetEnvironmentVariable("BRAVODEX_PHONE_DATA", null);
 
         /// <summary>A user past the first run who set up the phone as the tool (their own jobs), lengths in metres;
@@ -52,18 +48,6 @@ namespace Bravodex.Tests.Settings
             Assert.Contains("now UniversalBravodexActivity", Do(phone, "tap activity_measuring_buttonFinish"));
         }
 
-        /// <summary>The text of result cell i of the mode's screen (0: the newest).</summary>
-        internal static string Cell(Phone phone, int i)
-        {
-            var views = new Stack<Android.Views.View>(new[] { phone.Find("resultCell" + i) });
-            while (views.Count > 0)
-            {
-                Android.Views.View v = views.Pop();
-                if (v.Id == phone.Id("rvr_textResult")) return ((TextView)v).Text;
-                for (int k = 0; v is Android.Views.ViewGroup g && k < g.ChildCount; k++) views.Push(g.GetChildAt(k));
-            }
-            return null;
-        }
 
         [Fact]
         public void EachSettingsCardOpensItsScreenSoundsAreKeptAndResetRestoresTheDefaults()

@@ -14,7 +14,7 @@
 // GATT: service 81F61400-3834-4ECA-BA7F-845C28A2E453 with characteristics 81F61401 data (notify), 02 battery (int16 LE mV),
 // 03 temperatures (48 x int16 LE, 1/4 degC), 04 command (1-byte writes), 05 serial (UTF-8, zero padded in front),
 // 06 firmware (A0 major minor). After command 0x01 the data characteristic notifies 124-byte packets: uint32 LE time in ms,
-// then 10 samples (Int16: ax gx ay gy az gz, big-endian counts of 1/3754.7 g and 1/834.8 rad/s) or 5 samples (float:
+// then 10 samples (Int16: ax gx ay gy az gz, big-endian counts of 1/834.8 m/s² and 1/3754.7 rad/s) or 5 samples (float:
 // gx gy gz ax ay az, float32 LE in rad/s and m/s², the units the app hands on to the engine unchanged, as it does the
 // phone's) at 100 samples a second. Command 0x30 answers one config notification.
 using System;
@@ -76,7 +76,7 @@ namespace Android.Bluetooth
     internal sealed class BravodexModule
     {
         public const string ServiceUuid = "81F61400-3834-4ECA-BA7F-845C28A2E453";
-        const double ToG = 0.0002663350321970275, ToRad = 0.0011978514969328898, G = 9.80665, Rate = 100;
+        const double ToMs2 = 0.0011978514969328898, ToRad = 0.0002663350321970275, Rate = 100;
 
         static List<BravodexModule> inRange = new List<BravodexModule>();
         static string settings;
@@ -343,7 +343,7 @@ namespace Android.Bluetooth
                 {
                     for (int k = 0; k < 3; k++)
                     {
-                        Int16BE(a[k] / G / ToG).CopyTo(p, o + 4 * k);
+                        Int16BE(a[k] / ToMs2).CopyTo(p, o + 4 * k);
                         Int16BE(g[k] / ToRad).CopyTo(p, o + 4 * k + 2);
                     }
                     o += 12;

@@ -133,9 +133,7 @@ namespace Bravodex.Tests.Module
 
         [Theory]
         [InlineData("1.16", 0.5)] // float packets
-        // Int16 packets carry g (the app's ToG), which reach the engine (m/s², as the phone's samples) unconverted:
-        // a module on old firmware measures g times short
-        [InlineData("1.11", 0.5 / 9.80665)]
+        [InlineData("1.11", 0.5)] // Int16 packets
         public void MeasuresASingleValueFromTheModulesStream(string firmware, double metres)
         {
             Environment.SetEnvironmentVariable("BRAVODEX_MODULE_FW", firmware);

@@ -35,8 +35,8 @@ namespace Bravodex.Classes
 
         public override void EnqueueSensorData(ConcurrentQueue<SensorDataObject> queue, double period)
         {
-            const double ToG = 0.0002663350321970275;
-            const double ToDegree = 0.0011978514969328898;
+            const double ToG = 0.0011978514969328898; // m/s² a count (±4 g), the engine's unit
+            const double ToDegree = 0.0002663350321970275; // rad/s a count (±500 °/s)
             const int DATASTART = 4;
             int dataindex = DATASTART;
             for (int i = 0; i < 10; i++)

@@ -51,9 +51,9 @@ namespace Bravodex.Classes
         }
 
         // mode families that share their options in the settings
-        private static readonly BravodexModes[] PolygonModes = { BravodexModes.MeasurePolygon, BravodexModes.AREA_POLYGONAL_2D, BravodexModes.AREA_POLYGONAL, BravodexModes.PolygonMap, BravodexModes.Polygon };
-        private static readonly BravodexModes[] Points3DModes = { BravodexModes.Measure3DPoints, BravodexModes.DIM_MEASUREMENT, BravodexModes.XYZGPSPoints, BravodexModes.Points3D };
-        private static readonly BravodexModes[] TrajectoryModes = { BravodexModes.Measure3DTraverse, BravodexModes.TRACE, BravodexModes.TRAJECTORY, BravodexModes.XYZGPSTrajectory, BravodexModes.Trajectory3D };
+        private static readonly BravodexModes[] PolygonModes = { BravodexModes.AREA_POLYGONAL_2D, BravodexModes.AREA_POLYGONAL, BravodexModes.Polygon };
+        private static readonly BravodexModes[] Points3DModes = { BravodexModes.DIM_MEASUREMENT, BravodexModes.Points3D };
+        private static readonly BravodexModes[] TrajectoryModes = { BravodexModes.TRACE, BravodexModes.TRAJECTORY, BravodexModes.Trajectory3D };
 
         // square up range (degrees) for the strengths 0 = max, 1 = medium (mild), 2 = min
         private static readonly double[] SquareUpAngles = { 10.0, 5.0, 2.0 };
@@ -471,6 +471,7 @@ namespace Bravodex.Classes
             else if (TrajectoryModes.Contains(mode)) name = "Traj3D";
             else if (mode == BravodexModes.CIRCLE_CIRCLE2) name = "Circle";
             else if (mode == BravodexModes.CIRCLE_CIRCLE3) name = "Arc";
+            else if (mode == BravodexModes.OBJECT_LINE) name = "Dist";
 
             foreach (string key in new[] { "Mode_" + name, "universalText" + name, "item" + name })
             {

@@ -33,11 +33,11 @@ namespace Bravodex.Views
         // modes measured on the drawing screen (several points), the others on the single measurement page
         private static readonly BravodexModes[] DrawModes =
         {
-            BravodexModes.MeasurePolygon, BravodexModes.AREA_POLYGONAL_2D, BravodexModes.AREA_POLYGONAL, BravodexModes.PolygonMap, BravodexModes.Polygon,
-            BravodexModes.Measure3DPoints, BravodexModes.DIM_MEASUREMENT, BravodexModes.XYZGPSPoints, BravodexModes.Points3D,
-            BravodexModes.Measure3DTraverse, BravodexModes.TRACE, BravodexModes.TRAJECTORY, BravodexModes.XYZGPSTrajectory, BravodexModes.Trajectory3D,
+            BravodexModes.AREA_POLYGONAL_2D, BravodexModes.AREA_POLYGONAL, BravodexModes.Polygon,
+            BravodexModes.DIM_MEASUREMENT, BravodexModes.Points3D,
+            BravodexModes.TRACE, BravodexModes.TRAJECTORY, BravodexModes.Trajectory3D,
             BravodexModes.CIRCLE_CIRCLE2, BravodexModes.CIRCLE_CIRCLE3, BravodexModes.AngleChain, BravodexModes.Curvature,
-            BravodexModes.Trolley2D, BravodexModes.TrolleyTweenShortcut, BravodexModes.Mapper
+            BravodexModes.Trolley2D, BravodexModes.TrolleyTweenShortcut
         };
 
         private ImageView _icon;

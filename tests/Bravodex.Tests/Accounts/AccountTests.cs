@@ -241,7 +241,7 @@ namespace Bravodex.Tests.Accounts
             Assert.IsType<MainActivity>(phone.Current);
 
             // the drawing screen's export (shown once something is measured) asks for "3d_points"
-            if (!phone.Find("itemMaximum").IsShown) Do(phone, "tap cv_Mode_Distance");
+            if (!phone.Find("itemMaximum").IsShown) Do(phone, "tap cv_Mode_3D");
             Do(phone, "tap itemMaximum");
             Assert.IsType<ActivityDrawMeasurement>(phone.Current);
             Phone.OnUi(() => phone.Find("buttonExport").Visibility = ViewStates.Visible);

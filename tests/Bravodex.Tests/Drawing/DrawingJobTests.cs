@@ -32,9 +32,9 @@ namespace Bravodex.Tests.Drawing
         // three sides of a 1 m square; the 3D point set mode of the Measurement model (Value, area and export follow it)
         static readonly double[][] Square = { new[] { 1.0, 0, 0 }, new[] { 0, 1.0, 0 }, new[] { -1.0, 0, 0 } };
 
-        static Phone Measured(BravodexModes mode = BravodexModes.DIM_MEASUREMENT)
+        static Phone Measured()
         {
-            Phone phone = OpenDrawing(Recording(Square), mode);
+            Phone phone = OpenDrawing(Recording(Square));
             Measure(phone, Square.Length);
             return phone;
         }
@@ -146,7 +146,7 @@ namespace Bravodex.Tests.Drawing
         [Fact]
         public void ViewsPlanBestFitFree3DWithOrbitAndATappedLineShowsItsLength()
         {
-            Phone phone = Measured(BravodexModes.XYZGPSPoints);
+            Phone phone = Measured();
             Do(phone, "tap buttonBestFit");
             Assert.Equal(BravodexProjection2D.ProjectionModeEnum.BestFit, VM.mProjMode);
             Do(phone, "tap buttonPlanView");
@@ -191,13 +191,14 @@ namespace Bravodex.Tests.Drawing
             double shown = lastLeg ? Result.DistanceToDate : Result.DistanceClosed;
             Assert.Equal(((UnitLinear)Global("Unit_Linear")).Convert(shown), Text(phone, "TVValue1"));
 
-            // a mode without its own options screen gets the menu of the nine
-            phone = OpenDrawing(Recording());
+            // the menu of the nine, from the settings
+            Assert.Contains("now MainActivity", Do(phone, "back"));
+            Assert.Contains("now ActivitySettingsMain", Do(phone, "tap buttonRight"));
             foreach (string screen in new[] { "Object", "Space", "DigitalLevel", "Area2D", "Polygon", "Circle", "Arc", "Points3D", "Traj3D" })
             {
-                Assert.Contains("now ActivityMMOMenu", Do(phone, "tap buttonMMO"));
+                Assert.Contains("now ActivityMMOMenu", Do(phone, "tap id_cv_MMO"));
                 Assert.Contains("now ActivityMMO" + screen, Do(phone, "tap cardView" + screen));
-                Assert.Contains("now ActivityDrawMeasurement", Do(phone, "back"));
+                Assert.Contains("now ActivitySettingsMain", Do(phone, "back"));
             }
         }
 

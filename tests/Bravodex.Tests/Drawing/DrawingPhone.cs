@@ -29,8 +29,8 @@ namespace Bravodex.Tests.Drawing
 
         public static int Millis(int moves) => (int)((StillSeconds + moves * (StillSeconds + MoveSeconds)) * 1000) + 1500;
 
-        /// <summary>A cold start with the module chosen; the Mapper tile (or, given a mode, a tile of that mode) opens the drawing screen.</summary>
-        public static Phone OpenDrawing(string recording, BravodexModes? mode = null)
+        /// <summary>A cold start with the module chosen; the Mapper tile (3D points) opens the drawing screen.</summary>
+        public static Phone OpenDrawing(string recording)
         {
             Environment.SetEnvironmentVariable("BRAVODEX_MODULE_DATA", recording);
             // no web service here: its calls fail at once
@@ -52,9 +52,7 @@ namespace Bravodex.Tests.Drawing
             Phone phone = ColdStart(data);
             if (phone.Current is ActivityGetBravodexPro)
                 Do(phone, "tap CloseGetMProButton");
-            Do(phone, "tap cv_Mode_Distance");
-            if (mode != null)
-                ((ModeMenuItem)phone.Find("itemMaximum")).Mode = mode.Value;
+            Do(phone, "tap cv_Mode_3D");
             Assert.Contains("now ActivityDrawMeasurement", Do(phone, "tap itemMaximum"));
             return phone;
         }

@@ -154,8 +154,6 @@ namespace Bravodex.Model
                                 }
                             }
                             break;
-                        case BravodexModes.Distance:
-                        case BravodexModes.StandandDistanceObject:
                         case BravodexModes.OBJECT_LINE:
                             if (GlobalItems.S.FlagObjPoint2Point)
                             {
@@ -448,7 +446,7 @@ namespace Bravodex.Model
                 types.Add(BravodexSpecificResultTypesEnum.CIRCLE);
             }
 
-            if (Mode == BravodexModes.OBJECT_LINE || Mode == BravodexModes.Distance || Mode == BravodexModes.StandandDistanceObject)
+            if (Mode == BravodexModes.OBJECT_LINE)
             {
                 if (GlobalItems.S.FlagObjPoint2Point)
                 {
@@ -928,8 +926,6 @@ namespace Bravodex.Model
                                 ret.Perpendicular = r;
                             }
                             break;
-                        case BravodexModes.Distance:
-                        case BravodexModes.StandandDistanceObject:
                         case BravodexModes.OBJECT_LINE:
                             if(GlobalItems.S.FlagObjPoint2Point)
                             {
@@ -1667,8 +1663,6 @@ namespace Bravodex.Model
 
             switch (Mode)
             {
-                case BravodexModes.Distance:
-                case BravodexModes.StandandDistanceObject:
                 case BravodexModes.OBJECT_LINE:
                     ret.Add("Distance", System.Math.Round(Value, 4));
                     ret.Add("P2P", GlobalItems.S.FlagObjPoint2Point?1:0);
@@ -2578,7 +2572,7 @@ namespace Bravodex.Model
 
                     return TextUtils.ConcatFormatted(side1Text, new SpannableString(" x "), side2Text);
                 }
-                else if (Mode == BravodexModes.OBJECT_LINE || Mode == BravodexModes.Distance || Mode == BravodexModes.StandandDistanceObject)
+                else if (Mode == BravodexModes.OBJECT_LINE)
                 {
                     return GlobalItems.Unit_Linear.Convert(Value).MakeISpanned();
                 }

@@ -60,7 +60,8 @@ namespace Bravodex.Tests.Drawing
             string png = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
             Do(phone, "draw canvasView " + png);
             using SKBitmap bmp = SKBitmap.Decode(png);
-            Assert.True(bmp.Pixels.Distinct().Count() > 2, "the sketch has lines and points");
+            // light lines and points on the screen's dark ground
+            Assert.InRange(bmp.Pixels.Count(p => p == SKColors.White), 500, bmp.Pixels.Length / 10);
         }
 
         [Fact]

@@ -205,7 +205,7 @@ namespace Bravodex.Classes
         {
             var list = new List<VideoItem.VideoItemEnum>();
             bool ble = GlobalItems.S.FlagUseBLE;
-            if (IsOneOf(mode, BravodexModes.Distance, BravodexModes.Object, BravodexModes.DistanceObject, BravodexModes.OBJECT_LINE, BravodexModes.StandandDistanceObject))
+            if (IsOneOf(mode, BravodexModes.OBJECT_LINE, BravodexModes.Object, BravodexModes.DistanceObject))
             {
                 if (ble)
                     list.Add(GlobalItems.S.FlagObjPoint2Point ? VideoItem.VideoItemEnum.AniObjectBravodexP2P : VideoItem.VideoItemEnum.AniObjectBravodexE2E);

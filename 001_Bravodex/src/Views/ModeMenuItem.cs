@@ -25,7 +25,7 @@ namespace Bravodex.Views
         private static readonly BravodexModes[] PhoneModes =
         {
             BravodexModes.Distance, BravodexModes.PhoneWidth, BravodexModes.Angle, BravodexModes.Height, BravodexModes.Inclination,
-            BravodexModes.StandandDistanceObject, BravodexModes.Object, BravodexModes.DistanceObject, BravodexModes.Space, BravodexModes.DistanceSpace,
+            BravodexModes.Object, BravodexModes.DistanceObject, BravodexModes.Space, BravodexModes.DistanceSpace,
             BravodexModes.POINT_TO_POINT, BravodexModes.HeightMeasurement, BravodexModes.DistanceHeight, BravodexModes.Incline,
             BravodexModes.DistanceIncline, BravodexModes.DistanceAngle
         };

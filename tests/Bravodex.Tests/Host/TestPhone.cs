@@ -42,6 +42,13 @@ namespace Bravodex.Tests.Host
             return output;
         }
 
+        /// <summary>Lets the phone run (UI queue, timers, radio, web calls) until done holds, for at most the seconds given.</summary>
+        public static void Until(Phone phone, Func<bool> done, int seconds = 15)
+        {
+            for (int i = 0; i < seconds * 10 && !done(); i++) Do(phone, "wait 100");
+            Assert.True(done(), Do(phone, "screen"));
+        }
+
         public static string Text(Phone phone, string id) => ((TextView)phone.Find(id)).Text;
 
         /// <summary>A user back after the first run (its own job, marked done), with these settings: a first start on the

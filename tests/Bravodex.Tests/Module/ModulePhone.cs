@@ -112,13 +112,6 @@ namespace Bravodex.Tests.Module
             foreach (string c in commands) Do(phone, c);
         }
 
-        /// <summary>Lets the phone run (UI queue, radio, web calls) until done holds, for at most 15 s.</summary>
-        public static void Until(Phone phone, Func<bool> done)
-        {
-            for (int i = 0; i < 150 && !done(); i++) Do(phone, "wait 100");
-            Assert.True(done(), Do(phone, "screen"));
-        }
-
         public static string[] Rows(Phone phone, string list, string text)
         {
             var g = (ViewGroup)phone.Find(list);

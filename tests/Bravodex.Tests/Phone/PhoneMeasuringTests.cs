@@ -40,12 +40,6 @@ namespace Bravodex.Tests.PhoneMeasuring
             Environment.SetEnvironmentVariable("BRAVODEX_PHONE_SENSORS", null);
         }
 
-        static void WaitFor(Phone phone, Func<bool> done, int seconds)
-        {
-            for (int i = 0; i < seconds * 5 && !done(); i++) Do(phone, "wait 200");
-            Assert.True(done(), phone.Run("screen"));
-        }
-
         static bool Shown(Phone phone, string id)
         {
             try { return phone.Find(id).IsShown; } catch (PhoneException) { return false; }
@@ -73,7 +67,7 @@ namespace Bravodex.Tests.PhoneMeasuring
         static string Measure(Phone phone)
         {
             Assert.Contains("now MeasuringActivity", Do(phone, "tap buttonStartMeasurement"));
-            WaitFor(phone, () => Shown(phone, "activity_measuring_buttonFinish"), 15);
+            Until(phone, () => Shown(phone, "activity_measuring_buttonFinish"));
             string result = Text(phone, "activity_measuring_textResult");
             Assert.Contains("now UniversalBravodexActivity", Do(phone, "tap activity_measuring_buttonFinish"));
             return result;
@@ -98,7 +92,7 @@ namespace Bravodex.Tests.PhoneMeasuring
             Do(phone, "motion " + Recording("phone-calibrate.csv"));
             Assert.Contains("now CalibrateActivity", Do(phone, "tap butNext"));
             Assert.True(S.CaseWidth > width);
-            WaitFor(phone, () => Shown(phone, "CalButton_NextStep"), 40);
+            Until(phone, () => Shown(phone, "CalButton_NextStep"), 40);
             Assert.Equal(phone.Current.GetString(Resource.String.calibration_complete), Text(phone, "CalTextView_Warning"));
             Assert.Contains("now UniversalBravodexActivity", Do(phone, "tap CalButton_NextStep"));
 
@@ -153,7 +147,7 @@ namespace Bravodex.Tests.PhoneMeasuring
             var clip = ((ImageView)phone.Find("activity_measuring_iv_ClipForeground1")).Drawable;
             var texts = new List<string>();
             int bar = 0;
-            WaitFor(phone, () =>
+            Until(phone, () =>
             {
                 string t = Text(phone, "activity_measuring_textInstruction");
                 if (texts.LastOrDefault() != t) texts.Add(t);

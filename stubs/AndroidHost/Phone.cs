@@ -61,9 +61,19 @@ namespace AndroidHost
 
         static Thread StartUiThread()
         {
-            var t = new Thread(() => { foreach (Action a in work.GetConsumingEnumerable()) a(); }, 16 << 20) { IsBackground = true, Name = "phone UI" };
+            var t = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new UiContext());
+                foreach (Action a in work.GetConsumingEnumerable()) a();
+            }, 16 << 20) { IsBackground = true, Name = "phone UI" };
             t.Start();
             return t;
+        }
+
+        /// <summary>The UI thread's context: the app's code after an await goes on on the UI queue, as on Android.</summary>
+        sealed class UiContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => UiQueue.Post(() => d(state), 0);
         }
 
         /// <summary>Runs f on the UI thread and waits for it.</summary>

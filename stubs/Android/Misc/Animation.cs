@@ -153,7 +153,7 @@ namespace Android.Animation
                 if (!IsRunning || items.Any(a => a.IsRunning)) return;
                 IsRunning = false;
                 foreach (var l in Listeners) l.OnAnimationEnd(this);
-            }, StartDelay + 1);
+            }, StartDelay);
         }
 
         public override void Cancel()

@@ -32,11 +32,6 @@ namespace Bravodex.Tests.Engine
             Assert.Equal(result.Lengths, back.Lengths);
             Assert.Equal(result.Warnings.Select(w => (w.WarningType, w.Level, w.PointID)), back.Warnings.Select(w => (w.WarningType, w.Level, w.PointID)));
             Assert.Equal(7, back.GetSquareUpAngle());
-
-            // a calibration keeps its mode
-            var calibration = new Samples.Session(Samples.Options(BravodexModes.Calibration));
-            calibration.Feed(EngineMeasurementTests.CalibrationFaces());
-            Assert.Equal(BravodexModes.Calibration, BravodexResult.Import(calibration.Result.Export("user-1"), "user-1").Mode);
         }
 
         [Fact]

@@ -251,6 +251,8 @@ namespace BravaFen.Utils
       BravodexModes defaultMode = BravodexModes.Calibration)
     {
       result.Mode = (BravodexModes) Enum.Parse(typeof (BravodexModes), data[StringDecryptor.GetString(13573)].ToString(), true);
+      if (result.Mode == default (BravodexModes))
+        result.Mode = defaultMode;
       result.TotalTime = (int) data[StringDecryptor.GetString(13568)];
       result.FlagGimbalFix = (bool) data[StringDecryptor.GetString(13578)];
       result.ReferenceQuat = JsonConvert.DeserializeObject<double[]>(data[StringDecryptor.GetString(13592)].ToString());

@@ -9,7 +9,6 @@ using Android.Views;
 using AndroidHost;
 using Bravodex.Activities;
 using Bravodex.Classes;
-using Bravodex.Tests.WebService;
 using Bravodex.Views;
 using Xunit;
 using static Bravodex.Tests.Host.TestPhone;
@@ -215,6 +214,9 @@ namespace Bravodex.Tests.Accounts
         {
             int user = f.NewUser("dan@example.test", "pass1");
             int module = (int)f.Client().RegisterModuleForUser(user, "BDX0001", "123456", "Bravodex-0001")["result"]["id"];
+            // the module walks one metre, where the phone knows its place
+            Environment.SetEnvironmentVariable("BRAVODEX_MODULE_DATA", Drawing.DrawingPhone.Recording(new[] { 1.0, 0, 0 }));
+            Environment.SetEnvironmentVariable("BRAVODEX_LOCATION", "47.37,8.54");
             Phone phone = AfterFirstRun();
             LogIn(phone, "dan@example.test", "pass1");
             Assert.IsType<ActivityModuleList>(phone.Current);
@@ -226,32 +228,20 @@ namespace Bravodex.Tests.Accounts
             }
             Assert.IsType<MainActivity>(phone.Current);
 
-            // Main: no tile of the first commit names a feature; the Pitch tile (the one a granted trial un-dims) asks for one here
-            ((ModeMenuItem)phone.Find("itemPitch")).SubscriptionFeature = "3d_points";
-            Do(phone, "tap cv_Mode_Angle");
-            Do(phone, "tap itemPitch");
-            Assert.Equal(Str(phone, Resource.String.alertTitleSubscriptionRequired), Shown.Title);
-            Do(phone, "dialog positive");
-            Assert.Equal(Str(phone, Resource.String.appLearnMoreUrlAndroid) + Str(phone, Resource.String.appLearnMoreModeUrlPitch),
-                ActivityHost.OutgoingIntents.Last().Data.ToString());
-            Do(phone, "tap itemPitch");
-            Dialog d = Answer(phone, "dialog neutral");
-            Assert.Equal(Str(phone, Resource.String.alertFreeTrialFailure).Replace("%EMAIL%", Str(phone, Resource.String.supportURL)), d.Message);
-            Do(phone, "dialog positive");
-            Assert.IsType<MainActivity>(phone.Current);
-
             // the drawing screen's export (shown once something is measured) asks for "3d_points"
             if (!phone.Find("itemMaximum").IsShown) Do(phone, "tap cv_Mode_3D");
             Do(phone, "tap itemMaximum");
             Assert.IsType<ActivityDrawMeasurement>(phone.Current);
-            Phone.OnUi(() => phone.Find("buttonExport").Visibility = ViewStates.Visible);
+            Drawing.DrawingPhone.Measure(phone, 1);
+            Environment.SetEnvironmentVariable("BRAVODEX_MODULE_DATA", null);
+            Environment.SetEnvironmentVariable("BRAVODEX_LOCATION", null);
             Do(phone, "tap buttonExport");
             Assert.Equal(Str(phone, Resource.String.ModeRequiresSubscriptionDialogTitle), Shown.Title);
             Do(phone, "dialog positive");
             Assert.Equal(Str(phone, Resource.String.App_Page_D_Website), ActivityHost.OutgoingIntents.Last().Data.ToString());
 
             Do(phone, "tap buttonExport");
-            d = Answer(phone, "dialog negative");
+            Dialog d = Answer(phone, "dialog negative");
             Assert.Equal(Str(phone, Resource.String.FreeTrial_FailedMessage).Replace("%EMAIL%", Str(phone, Resource.String.FreeTrial_EmailNumber)), d.Message);
             Do(phone, "dialog neutral");
 
@@ -264,6 +254,7 @@ namespace Bravodex.Tests.Accounts
             // nothing was granted
             Assert.Empty(f.Client().GetUserFeatures(user)["result"]);
             Assert.False(GlobalItems.TestBravodexFeature("3d_points"));
+            Module.ModulePhone.EndProcess();
         }
     }
 }

@@ -25,8 +25,9 @@ namespace Bravodex.Tests.Drawing
             ble?.GetType().GetMethod("Stop").Invoke(ble, null);
             SetGlobal("mBLE", null);
             SetGlobal("SelectedModule", null);
-            foreach (string setting in new[] { "BRAVODEX_MODULE_DATA", "BRAVODEX_WS_URL", "BRAVODEX_LOCATION" })
+            foreach (string setting in new[] { "BRAVODEX_MODULE_DATA", "BRAVODEX_LOCATION" })
                 Environment.SetEnvironmentVariable(setting, null);
+            Environment.SetEnvironmentVariable("BRAVODEX_WS_URL", NoWebService);
         }
 
         // three sides of a 1 m square; the 3D point set mode of the Measurement model (Value, area and export follow it)
@@ -69,21 +70,17 @@ namespace Bravodex.Tests.Drawing
         {
             Phone phone = OpenDrawing(Recording(Square));
             Do(phone, "tap buttonBravodex");
-            Do(phone, "wait " + Millis(Square.Length));
+            Drawn(phone, 4);
             Assert.Equal(4, Result.Points.Count);
             Do(phone, "tap buttonSplitRight");
-            Do(phone, "wait 300");
-            Assert.True(VM.FlagSuspended);
+            Until(phone, () => VM.FlagSuspended);
             Assert.Equal(phone.Current.GetString(Resource.String.Measurement_Continue), Text(phone, "buttonSplitRight"));
             Do(phone, "tap buttonDeletePoint");
-            Do(phone, "wait 300");
-            Assert.Equal(3, Result.Points.Count);
+            Until(phone, () => Result.Points.Count == 3);
             Do(phone, "tap buttonIgnorePointShowLastLeg");
-            Do(phone, "wait 300");
-            Assert.Single(Result.IgnorePoints);
+            Until(phone, () => Result.IgnorePoints.Count == 1);
             Do(phone, "tap buttonSplitRight");
-            Do(phone, "wait 300");
-            Assert.False(VM.FlagSuspended);
+            Until(phone, () => !VM.FlagSuspended);
             Do(phone, "tap buttonSplitLeft");
             Assert.False(VM.FlagMeasuring);
             Assert.Equal(2, Result.Points.Count);
@@ -175,8 +172,8 @@ namespace Bravodex.Tests.Drawing
             Do(phone, "dialog positive");
             Assert.Contains("toast \"" + phone.Current.GetString(Resource.String.M_Saved), Do(phone, "screen"));
             Assert.Contains("now ActivitySavedMeasurements", Do(phone, "tap buttonSavedMeasurements"));
-            Do(phone, "wait 1000");
-            Assert.Contains(((UnitLinear)Global("Unit_Linear")).ConvertPlainText(Result.DistanceToDate), Do(phone, "screen"));
+            string value = ((UnitLinear)Global("Unit_Linear")).ConvertPlainText(Result.DistanceToDate);
+            Until(phone, () => Do(phone, "screen").Contains(value));
         }
 
         [Fact]
@@ -209,23 +206,28 @@ namespace Bravodex.Tests.Drawing
             Phone phone = Measured();
             Assert.Contains("dialog \"" + phone.Current.GetString(Resource.String.ModeRequiresSubscriptionDialogTitle), Do(phone, "tap buttonExport"));
             Do(phone, "back");
-            // past the gate: the export options call these
-            var adm = (ActivityDrawMeasurement)phone.Current;
+            // past the gate: the subscription, granted by this test's own call (nothing in the app or its web service grants it)
+            S.UserAllowedFeatures.Add(new Bravodex.Model.BravodexFeature { FeatureName = "3d_points", AllowedUntil = DateTime.Now.AddDays(1) });
             int shared = ActivityHost.OutgoingIntents.Count;
             string dir = Path.Combine(Application.Context.FilesDir.AbsolutePath, "Export");
-            foreach (int format in new[] { 1, 2 })
+            foreach (string format in new[] { "DXF2D", "DXF3D" })
             {
-                Phone.OnUi(() => { VM.mMeasurement.ExportCAD(adm, format, true, "", true); return 0; });
+                Do(phone, "tap buttonExport");
+                Do(phone, "tap rb_fileFormat" + format);
                 // one LINE a side
                 string dxf = File.ReadAllText(Path.Combine(dir, "Bravodex_3DDraw.DXF"));
                 Assert.Equal(3, dxf.Split('\n').Count(l => l.Trim() == "LINE"));
             }
-            Phone.OnUi(() => { VM.mMeasurement.ExportCAD(adm, 3, true, "", true); return 0; });
+            Do(phone, "tap buttonExport");
+            Do(phone, "tap rb_fileFormatCSV");
             var unit = (UnitLinear)Global("Unit_LinearExport");
             Assert.Equal(Result.Points.Select(p => string.Join(",", p.XYZ.Select(v => "\"" + unit.ConvertPlainText(v, false) + "\""))),
                 File.ReadAllLines(Path.Combine(dir, "Bravodex_3DDraw.CSV")).Skip(1));
-            foreach (string export in new[] { "ExportPNG", "ExportPDF" })
-                Phone.OnUi(() => typeof(ActivityDrawMeasurement).GetMethod(export, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(adm, null));
+            foreach (string format in new[] { "PNG", "PDF" })
+            {
+                Do(phone, "tap buttonExport");
+                Do(phone, "tap rb_fileFormat" + format);
+            }
             // each file is shared through the FileProvider
             var sent = ActivityHost.OutgoingIntents.Skip(shared).ToList();
             Assert.Equal(5, sent.Count);

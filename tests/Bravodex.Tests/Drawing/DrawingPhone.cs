@@ -34,7 +34,7 @@ namespace Bravodex.Tests.Drawing
         {
             Environment.SetEnvironmentVariable("BRAVODEX_MODULE_DATA", recording);
             // no web service here: its calls fail at once
-            Environment.SetEnvironmentVariable("BRAVODEX_WS_URL", "http://127.0.0.1:9/");
+            Environment.SetEnvironmentVariable("BRAVODEX_WS_URL", NoWebService);
             Environment.SetEnvironmentVariable("BRAVODEX_LOCATION", "51.5,-0.1");
             string data = NewData();
             ColdStart(data);
@@ -57,13 +57,16 @@ namespace Bravodex.Tests.Drawing
             return phone;
         }
 
-        /// <summary>Start, the module's whole recording, finish.</summary>
+        /// <summary>Start, the module's recording until the point after the last move is drawn, finish.</summary>
         public static void Measure(Phone phone, int moves)
         {
             Do(phone, "tap buttonBravodex");
-            Do(phone, "wait " + Millis(moves));
+            Drawn(phone, moves + 1);
             Do(phone, "tap buttonSplitLeft");
         }
+
+        /// <summary>Lets the module stream until the sketch shows that many points (a still spell each), bounded by the recording.</summary>
+        public static void Drawn(Phone phone, int points) => Until(phone, () => VM.NumPoints == points, Millis(points - 1) / 1000 + 5);
 
         public static ViewModelDrawMeasurement VM => (ViewModelDrawMeasurement)Global("vmDM");
 

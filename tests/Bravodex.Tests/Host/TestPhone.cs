@@ -25,9 +25,13 @@ namespace Bravodex.Tests.Host
         // What the app holds in memory ends with its process: a cold start finds no settings loaded.
         static readonly PropertyInfo Settings = typeof(GlobalItems).GetProperty("S", BindingFlags.NonPublic | BindingFlags.Static);
 
+        /// <summary>A loopback port where no web service answers: the app's web calls fail at once, never reaching the maker's host.</summary>
+        public const string NoWebService = "http://127.0.0.1:9/";
+
         public static Phone ColdStart(string data)
         {
             Environment.SetEnvironmentVariable("BRAVODEX_DATA", data);
+            if (Environment.GetEnvironmentVariable("BRAVODEX_WS_URL") == null) Environment.SetEnvironmentVariable("BRAVODEX_WS_URL", NoWebService);
             Settings.SetValue(null, null);
             var phone = new Phone(typeof(MainActivity).Assembly);
             Assert.DoesNotContain("crash", phone.Start());
@@ -42,11 +46,19 @@ namespace Bravodex.Tests.Host
             return output;
         }
 
+        /// <summary>The commands one after another; what the phone showed after each.</summary>
+        public static string Run(Phone phone, params string[] commands) => string.Concat(commands.Select(c => Do(phone, c) + "\n"));
+
         /// <summary>Lets the phone run (UI queue, timers, radio, web calls) until done holds, for at most the seconds given.</summary>
         public static void Until(Phone phone, Func<bool> done, int seconds = 15)
         {
             for (int i = 0; i < seconds * 10 && !done(); i++) Do(phone, "wait 100");
             Assert.True(done(), Do(phone, "screen"));
+        }
+
+        public static bool Shown(Phone phone, string id)
+        {
+            try { return phone.Find(id).IsShown; } catch (PhoneException) { return false; }
         }
 
         public static string Text(Phone phone, string id) => ((TextView)phone.Find(id)).Text;

@@ -45,9 +45,11 @@ namespace Bravodex.Tests.Module
             Assert.IsType<ActivityModuleList>(phone.Current);
             Do(phone, "tap IB_Add");
             Assert.Equal(phone.Current.GetString(Resource.String.sphrase_300), Pair(phone, "Bravodex-0002"));
-            foreach (string tried in new[] { "111111", "424242" })
-                Run(phone, "tap bVerifyMeasureNext", "type - " + tried, "dialog positive", "wait 1500");
-            Assert.Equal(phone.Current.GetString(Resource.String.sphrase_504), Text(phone, "tVVerifyResult"));
+            Run(phone, "tap bVerifyMeasureNext", "type - 111111", "dialog positive");
+            // refused by the service: the app no longer uses a module
+            Until(phone, () => !S.FlagUseBLE);
+            Run(phone, "tap bVerifyMeasureNext", "type - 424242", "dialog positive");
+            Until(phone, () => Text(phone, "tVVerifyResult") == phone.Current.GetString(Resource.String.sphrase_504));
             Assert.Equal((true, "424242"), (Get(Mod("BDX0002"), "Borrowed"), Get(Mod("BDX0002"), "Password")));
             Assert.Equal(bob, (int)ws.ModuleOnServer("BDX0002")["OwnerId"]);
         }

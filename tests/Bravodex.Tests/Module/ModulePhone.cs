@@ -35,7 +35,8 @@ namespace Bravodex.Tests.Module
         public void Dispose()
         {
             Server.Dispose();
-            foreach (string s in new[] { "WS_URL", "LOCATION", "MODULE_NAME", "MODULE_FW", "MODULE_DATA" }) Environment.SetEnvironmentVariable("BRAVODEX_" + s, null);
+            foreach (string s in new[] { "LOCATION", "MODULE_NAME", "MODULE_FW", "MODULE_DATA" }) Environment.SetEnvironmentVariable("BRAVODEX_" + s, null);
+            Environment.SetEnvironmentVariable("BRAVODEX_WS_URL", NoWebService);
         }
 
         void Start()
@@ -105,11 +106,6 @@ namespace Bravodex.Tests.Module
                 "tap imBravodexONE", "tap buttonLogin1", "type editTextLoginEmail " + email, "type editTextLoginPassword secret1", "tap buttonLoginRight");
             Until(phone, () => !(phone.Current is Bravodex.Activities.ActivityLoginRegister));
             return phone;
-        }
-
-        public static void Run(Phone phone, params string[] commands)
-        {
-            foreach (string c in commands) Do(phone, c);
         }
 
         public static string[] Rows(Phone phone, string list, string text)

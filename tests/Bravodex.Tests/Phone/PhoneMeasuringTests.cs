@@ -40,11 +40,6 @@ namespace Bravodex.Tests.PhoneMeasuring
             Environment.SetEnvironmentVariable("BRAVODEX_PHONE_SENSORS", null);
         }
 
-        static bool Shown(Phone phone, string id)
-        {
-            try { return phone.Find(id).IsShown; } catch (PhoneException) { return false; }
-        }
-
         static double Metres(string text)
         {
             Assert.EndsWith(" m", text);
@@ -82,12 +77,12 @@ namespace Bravodex.Tests.PhoneMeasuring
             foreach (string id in new[] { "butNext", "butNext", "But_Next", "rbMetric", "butNext" }) Do(phone, "tap " + id);
             Assert.Contains("now CaseDimQuestionActivity", Do(phone, "tap imPhone"));
             Assert.Contains("now PhoneDimensionsActivity", Do(phone, "tap butNext"));
-            Do(phone, "wait 300");
+            // the rulers turn to the saved sizes once the screen shows
+            Until(phone, () => phone.Find("hsvWidth").ScrollX > 0);
             double width = S.CaseWidth;
             string shown = Text(phone, "tvWidthValue");
             Do(phone, "scroll hsvWidth 400");
-            Do(phone, "wait 200");
-            Assert.NotEqual(shown, Text(phone, "tvWidthValue"));
+            Until(phone, () => Text(phone, "tvWidthValue") != shown);
 
             Do(phone, "motion " + Recording("phone-calibrate.csv"));
             Assert.Contains("now CalibrateActivity", Do(phone, "tap butNext"));
@@ -172,10 +167,8 @@ namespace Bravodex.Tests.PhoneMeasuring
             Do(phone, "dialog positive");
             Assert.Contains("toast \"" + phone.Current.GetString(Resource.String.M_Saved), Do(phone, "screen"));
             Assert.Contains("now ActivitySavedMeasurements", Do(phone, "tap buttonAvgSaved"));
-            Do(phone, "wait 300");
-            string list = Do(phone, "screen");
-            Assert.Contains(name, list);
-            Assert.Contains(value, list);
+            Until(phone, () => Do(phone, "screen").Contains(name));
+            Assert.Contains(value, Do(phone, "screen"));
             Do(phone, "back");
         }
 

@@ -44,7 +44,7 @@ namespace Bravodex.Tests.Saved
         {
             var taken = new DateTime(2019, 5, 4, 10, 30, 0);
             Phone phone = OpenLegacyList(taken);
-            Assert.Equal(new[] { "Wall", "Roof" }, Column(phone, Rows, Resource.Id.tvItemLabel));
+            Shows(phone, Rows, Resource.Id.tvItemLabel, "Wall", "Roof");
             string wall = ZalleVik.Units.FindLinearWithID(S.UnitID_Linear).ConvertPlainText(2.5, true);
             string roof = ZalleVik.Units.FindAngleWithID(S.UnitID_Angle).ConvertPlainText(30, true);
 
@@ -57,7 +57,7 @@ namespace Bravodex.Tests.Saved
             // the date-in-e-mail switch off: kept in the settings, the date leaves the message
             Run(phone, "back", "tap cell_settings_onoff_switch", "tap sbAlerts");
             Assert.False(S.FlagSMPrintDateTimeInEmail);
-            Assert.Equal(2, Column(phone, Rows, Resource.Id.tvItemLabel).Length);
+            Until(phone, () => Column(phone, Rows, Resource.Id.tvItemLabel).Length == 2);
             Do(phone, "item " + Rows + " 0");
             sent = Shared(phone);
             Assert.Contains("Wall\t-\t" + wall + "\r\n", sent);
@@ -65,11 +65,13 @@ namespace Bravodex.Tests.Saved
 
             // edit a title (long tap) and delete the other one: the file keeps it
             Run(phone, "item " + Rows + " 0", "longtap tvItemLabel", "type - Garden wall", "dialog positive");
-            Assert.Equal(new[] { "Garden wall", "Roof" }, Column(phone, Rows, Resource.Id.tvItemLabel));
+            Shows(phone, Rows, Resource.Id.tvItemLabel, "Garden wall", "Roof");
             Run(phone, "item " + Rows + " 1", "tap ibDelete");
-            Assert.Equal(new[] { "Garden wall" }, Column(phone, Rows, Resource.Id.tvItemLabel));
-            Run(phone, "back", "wait 300");
-            SavedMeasurement kept = Assert.Single(SavedMeasurement.Import());
+            Shows(phone, Rows, Resource.Id.tvItemLabel, "Garden wall");
+            // leaving the list writes the file
+            Do(phone, "back");
+            Until(phone, () => SavedMeasurement.Import().Count == 1);
+            SavedMeasurement kept = SavedMeasurement.Import().Single();
             Assert.Equal(("Garden wall", 2.5, BravodexModes.Distance), (kept.Title, kept.Value, kept.BravodexMode));
 
             // erase all
@@ -84,7 +86,7 @@ namespace Bravodex.Tests.Saved
         {
             var taken = new DateTime(2019, 5, 4, 10, 30, 0);
             Phone phone = OpenLegacyList(taken);
-            Assert.Equal(2, Column(phone, Rows, Resource.Id.tvItemLabel).Length);
+            Until(phone, () => Column(phone, Rows, Resource.Id.tvItemLabel).Length == 2);
             Run(phone, "item " + Rows + " 0", "item " + Rows + " 1");
             int printed = PrintManager.PrintedFiles.Count;
             Do(phone, "tap ibPrint");

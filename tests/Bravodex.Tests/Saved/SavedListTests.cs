@@ -33,8 +33,6 @@ namespace Bravodex.Tests.Saved
 
         static List<Measurement> Measurements => (List<Measurement>)Get("Measurements");
 
-        internal static string Run(Phone phone, params string[] commands) => string.Concat(commands.Select(c => Do(phone, c) + "\n"));
-
         /// <summary>A cold start past the first run; as in a new process, the saved list opens its database anew.</summary>
         internal static Phone Start(string data)
         {
@@ -67,12 +65,16 @@ namespace Bravodex.Tests.Saved
 
         static string Value(Measurement drawn) => drawn.GetText(false, true).ToString();
 
-        /// <summary>A column of a list once its work off the UI thread (database, file) has come back.</summary>
-        internal static string[] Column(Phone phone, string list, int textId) => Do(phone, "wait 300") == null ? null : Phone.OnUi(() =>
+        /// <summary>A column of a list as it shows.</summary>
+        internal static string[] Column(Phone phone, string list, int textId) => Phone.OnUi(() =>
         {
             var r = (RecyclerView)phone.Find(list);
             return Enumerable.Range(0, r.ChildCount).Select(i => r.GetChildAt(i).FindViewById<TextView>(textId).Text).ToArray();
         });
+
+        /// <summary>Waits until a column of a list shows these texts: the list's work off the UI thread (database, file) has come back.</summary>
+        internal static void Shows(Phone phone, string list, int textId, params string[] texts) =>
+            Until(phone, () => Column(phone, list, textId).SequenceEqual(texts));
 
         [Fact]
         public void TheScreensSavesAreListedFilteredReversedRenamedDeletedRestoredSharedAndOpened()
@@ -91,22 +93,22 @@ namespace Bravodex.Tests.Saved
             SaveDrawing(phone, polygon, "Hallway");
 
             Assert.Contains("now ActivitySavedMeasurements", Do(phone, "tap buttonAvgSaved"));
-            Assert.Equal(new[] { "Kitchen", "Hallway" }, Column(phone, List, Resource.Id.tvName));
-            Assert.Equal(new[] { average, Value(polygon) }, Column(phone, List, Resource.Id.tvValue));
+            Shows(phone, List, Resource.Id.tvName, "Kitchen", "Hallway");
+            Shows(phone, List, Resource.Id.tvValue, average, Value(polygon));
             Do(phone, "tap savedMeasFullOrderButton");
-            Assert.Equal(new[] { "Hallway", "Kitchen" }, Column(phone, List, Resource.Id.tvName));
+            Shows(phone, List, Resource.Id.tvName, "Hallway", "Kitchen");
 
             // filter by mode (Height, the picker's 9th), then by name with the mode filter reset
             Run(phone, "tap savedMeasFullFilterModeButton", "type numberPickerModes 8", "dialog positive");
-            Assert.Equal(new[] { "Kitchen" }, Column(phone, List, Resource.Id.tvName));
+            Shows(phone, List, Resource.Id.tvName, "Kitchen");
             Run(phone, "tap savedMeasFullFilterModeButton", "tap resetModeButton", "tap savedMeasFullFilterNameButton", "type - hall", "dialog positive");
-            Assert.Equal(new[] { "Hallway" }, Column(phone, List, Resource.Id.tvName));
+            Shows(phone, List, Resource.Id.tvName, "Hallway");
             Run(phone, "tap savedMeasFullFilterNameButton", "dialog neutral");
-            Assert.Equal(2, Column(phone, List, Resource.Id.tvName).Length);
+            Until(phone, () => Column(phone, List, Resource.Id.tvName).Length == 2);
 
             // rename (long tap), kept in the database
             Run(phone, "longtap tvName", "type - Big kitchen", "dialog positive");
-            Assert.Equal(new[] { "Big kitchen", "Hallway" }, Column(phone, List, Resource.Id.tvName));
+            Shows(phone, List, Resource.Id.tvName, "Big kitchen", "Hallway");
             var db = (SavedMeasurementsSQLite)Get("SMFDB");
             Assert.Equal(new[] { "Big kitchen", "Hallway" }, db.ListAll().Select(s => s.Name));
 
@@ -118,10 +120,10 @@ namespace Bravodex.Tests.Saved
 
             // delete, then restore (the delete button with nothing selected)
             Run(phone, "tap savedMeasFullDeleteButton", "dialog positive");
-            Assert.Equal(new[] { "Big kitchen" }, Column(phone, List, Resource.Id.tvName));
+            Shows(phone, List, Resource.Id.tvName, "Big kitchen");
             Assert.Equal((1, 1), (db.ListAll().Count, db.NumberOfDeletedItems));
             Run(phone, "tap savedMeasFullDeleteButton", "dialog positive");
-            Assert.Equal(2, Column(phone, List, Resource.Id.tvName).Length);
+            Until(phone, () => Column(phone, List, Resource.Id.tvName).Length == 2);
 
             // open: back on the single-value screen with the saved measurements
             Measurements.Clear();
@@ -138,17 +140,21 @@ namespace Bravodex.Tests.Saved
             Measurement polygon = Measured(BravodexModes.Polygon, 1, 0, 0, 0, 0.5, 0);
             SaveDrawing(phone, polygon, "Hallway");
             Assert.Contains("now ActivitySavedMeasurements", Run(phone, "tap buttonRight", "tap id_cv_SM", "tap sbSavedMeasurements"));
-            Assert.Equal(new[] { "Hallway" }, Column(phone, List, Resource.Id.tvName));
+            Shows(phone, List, Resource.Id.tvName, "Hallway");
 
             // without the Bravodex 2020 app the store is opened for it
             Run(phone, "item " + List + " 0", "tap savedMeasFullTransferButton");
             Assert.Contains("package=com.android.vending", ActivityHost.OutgoingIntents.Last().ToString());
 
             Environment.SetEnvironmentVariable("BRAVODEX_APPS", "com.bravodex.m2020=bravodex/transfer");
-            try { Run(phone, "tap savedMeasFullTransferButton", "wait 1500"); }
+            try
+            {
+                Do(phone, "tap savedMeasFullTransferButton");
+                Until(phone, () => ActivityHost.OutgoingIntents.Last().Type == "bravodex/transfer");
+            }
             finally { Environment.SetEnvironmentVariable("BRAVODEX_APPS", null); }
             Intent sent = ActivityHost.OutgoingIntents.Last();
-            Assert.Equal((Intent.ActionView, "bravodex/transfer"), (sent.Action, sent.Type));
+            Assert.Equal(Intent.ActionView, sent.Action);
             string file = Path.Combine(data, "files", "Transfer", "Transfer.bravodexfile");
             Assert.Contains(Uri.EscapeDataString(file), sent.Data.ToString());
             using (ZipArchive zip = ZipFile.OpenRead(file))

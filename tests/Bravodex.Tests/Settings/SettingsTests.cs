@@ -35,16 +35,11 @@ namespace Bravodex.Tests.Settings
             return phone;
         }
 
-        internal static bool Shown(Phone phone, string id)
-        {
-            try { return phone.Find(id).IsShown; } catch (PhoneException) { return false; }
-        }
-
         /// <summary>Start measurement on the mode's screen with the phone moving as the recording says, then finish.</summary>
         internal static void Measure(Phone phone)
         {
             Assert.Contains("now MeasuringActivity", Do(phone, "tap buttonStartMeasurement"));
-            for (int i = 0; i < 75 && !Shown(phone, "activity_measuring_buttonFinish"); i++) Do(phone, "wait 200");
+            Until(phone, () => Shown(phone, "activity_measuring_buttonFinish"));
             Assert.Contains("now UniversalBravodexActivity", Do(phone, "tap activity_measuring_buttonFinish"));
         }
 

@@ -35,7 +35,7 @@ namespace Bravodex.Tests.Settings
                 // Next comes once the video was watched
                 Assert.False(Shown(phone, "butTutNext"));
                 Do(phone, "tap butPlay");
-                Do(phone, "wait 1100");
+                Until(phone, () => Shown(phone, "butTutNext"));
                 next = Do(phone, "tap butTutNext");
             }
             Assert.Contains("now TutRedGreenMenActivity", next);
@@ -89,8 +89,7 @@ namespace Bravodex.Tests.Settings
             Do(phone, "swipe guideView1 right");
             Assert.True(Shown(phone, "guideView1"));
             Do(phone, "swipe guideView1 right");
-            Do(phone, "wait 1000");
-            Assert.False(Shown(phone, "guideView1"));
+            Until(phone, () => !Shown(phone, "guideView1"));
             Assert.True(string.IsNullOrEmpty(Cell(phone, 1)));
         }
     }

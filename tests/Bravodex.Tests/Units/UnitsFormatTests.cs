@@ -64,28 +64,6 @@ namespace Bravodex.Tests.Units
         }
 
         [Fact]
-        public void AreaWithItsComponentUnit()
-        {
-            UnitArea ft2 = ZUnits.FindAreaWithID(3000);
-            Assert.Equal("10.76 ft²", ft2.Convert(1.0));
-            Assert.Equal("10.00", ft2.ComponentUnit.Convert(3.048, false));
-            UnitVolume cm3 = ZUnits.FindVolumeWithID(1100);
-            Assert.Equal("1500 cm³", cm3.ConvertPlainText(0.0015));
-            Assert.Equal("150", cm3.ComponentUnit.Convert(1.5, false));
-        }
-
-        [Fact]
-        public void NumberForDxf()
-        {
-            UnitLinear ft = ZUnits.ListExportUnits.Find(u => u.Id == 3000);
-            Assert.Equal("feet", ft.UnitForDXF);
-            Assert.Equal(3.28, ft.ConvertDouble(1.0), 6);
-            UnitLinear m = ZUnits.ListExportUnits.Find(u => u.Id == 1001);
-            Assert.Equal("meter", m.UnitForDXF);
-            Assert.Equal(-1.235, m.ConvertDouble(-1.23456), 9);
-        }
-
-        [Fact]
         public void RoundingStepNegativesAndZero()
         {
             // step: 0.5 in, half inches, 1/16

@@ -51,9 +51,9 @@ namespace Bravodex.Classes
         }
 
         // mode families that share their options in the settings
-        private static readonly BravodexModes[] PolygonModes = { BravodexModes.AREA_POLYGONAL_2D, BravodexModes.AREA_POLYGONAL, BravodexModes.Polygon };
-        private static readonly BravodexModes[] Points3DModes = { BravodexModes.DIM_MEASUREMENT, BravodexModes.Points3D };
-        private static readonly BravodexModes[] TrajectoryModes = { BravodexModes.TRACE, BravodexModes.TRAJECTORY, BravodexModes.Trajectory3D };
+        private static readonly BravodexModes[] PolygonModes = { BravodexModes.AREA_POLYGONAL_2D, BravodexModes.AREA_POLYGONAL };
+        private static readonly BravodexModes[] Points3DModes = { BravodexModes.DIM_MEASUREMENT };
+        private static readonly BravodexModes[] TrajectoryModes = { BravodexModes.TRACE, BravodexModes.TRAJECTORY };
 
         // square up range (degrees) for the strengths 0 = max, 1 = medium (mild), 2 = min
         private static readonly double[] SquareUpAngles = { 10.0, 5.0, 2.0 };

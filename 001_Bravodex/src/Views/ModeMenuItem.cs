@@ -33,9 +33,8 @@ namespace Bravodex.Views
         // modes measured on the drawing screen (several points), the others on the single measurement page
         private static readonly BravodexModes[] DrawModes =
         {
-            BravodexModes.AREA_POLYGONAL_2D, BravodexModes.AREA_POLYGONAL, BravodexModes.Polygon,
-            BravodexModes.DIM_MEASUREMENT, BravodexModes.Points3D,
-            BravodexModes.TRACE, BravodexModes.TRAJECTORY, BravodexModes.Trajectory3D,
+            BravodexModes.AREA_POLYGONAL_2D, BravodexModes.AREA_POLYGONAL, BravodexModes.DIM_MEASUREMENT,
+            BravodexModes.TRACE, BravodexModes.TRAJECTORY,
             BravodexModes.CIRCLE_CIRCLE2, BravodexModes.CIRCLE_CIRCLE3, BravodexModes.AngleChain, BravodexModes.Curvature,
             BravodexModes.Trolley2D, BravodexModes.TrolleyTweenShortcut
         };

@@ -6,8 +6,8 @@ namespace BravaFen
     public enum BravodexModes
     {
         Calibration = 0,
-        Space, AngleLines, AngleSurfaces, HeightDiff, Piperun, Circle, Thickness, Area2D, Volume3D, Points3D, HLevel, VLevel,
-        Gradient, Object, Trajectory3D, Polygon, Levels, DigitalLevel,
+        Space, AngleLines, AngleSurfaces, HeightDiff, Piperun, Circle, Thickness, Area2D, Volume3D, HLevel, VLevel,
+        Gradient, Object, Levels, DigitalLevel,
         // the app's modes
         ANGLE_CONSTRUCTION, ANGLE_DIGI_LEVEL, ANGLE_SURVEY, AREA_FOOTPRINT, AREA_GENERIC, AREA_POLYGONAL, AREA_POLYGONAL_2D,
         AREA_RECTANGULAR_3D, AREA_RECTANGULAR_FOOTPRINT, AddHeights, Angle, AngleChain, AngleLevel, AngleProtractor, AngleTool,
@@ -46,6 +46,8 @@ namespace BravaFen
         // Flag3DPoints*, Flag3DTraj*); the main menu's Mapper tile (pins) measures 3D points
         MeasurePolygon = AREA_POLYGONAL_2D, PolygonMap = AREA_POLYGONAL_2D,
         Measure3DPoints = DIM_MEASUREMENT, XYZGPSPoints = DIM_MEASUREMENT, Mapper = DIM_MEASUREMENT,
-        Measure3DTraverse = TRACE, XYZGPSTrajectory = TRACE
+        Measure3DTraverse = TRACE, XYZGPSTrajectory = TRACE,
+        // the engine's names for the drawing screen's modes (BravodexResult asks for them)
+        Polygon = AREA_POLYGONAL_2D, Points3D = DIM_MEASUREMENT, Trajectory3D = TRACE
     }
 }

@@ -76,5 +76,18 @@ namespace Bravodex.Tests.Engine
             Assert.Equal(4, grouped.Count);
             Assert.Same(spin, result.Warnings.FindHighestPriorityWarningForLastStep());
         }
+
+        [Fact]
+        public void APathBackToItsStartGetsTheCloseTipInTheDrawingModesOnly()
+        {
+            // the modes as the app hands them to the engine: the drawing screen's three, and the line distance
+            foreach (BravodexModes mode in new[] { BravodexModes.AREA_POLYGONAL_2D, BravodexModes.DIM_MEASUREMENT, BravodexModes.TRACE, BravodexModes.OBJECT_LINE })
+            {
+                var session = new Samples.Session(Samples.Options(mode));
+                session.Feed(new Samples.Recording().Still(3).Move(1, 0, 0, 2).Still(3).Move(0, 1, 0, 2).Still(3)
+                    .Move(-1, 0, 0, 2).Still(3).Move(0, -1, 0, 2).Still(3));
+                Assert.Equal(mode != BravodexModes.OBJECT_LINE, session.Result.Warnings.Any(w => w.WarningType == BravodexWarning.BravodexWarningType.SmallErrorTip));
+            }
+        }
     }
 }

@@ -212,14 +212,14 @@ namespace Bravodex.Classes
                 else
                     list.AddRange(new[] { VideoItem.VideoItemEnum.AniObjectPhone, VideoItem.VideoItemEnum.VidObjectSmallPhone, VideoItem.VideoItemEnum.VidObjectLargePhone });
             }
-            else if (IsOneOf(mode, BravodexModes.Space, BravodexModes.POINT_TO_POINT, BravodexModes.DistanceSpace, BravodexModes.PhoneWidth))
+            else if (IsOneOf(mode, BravodexModes.Space, BravodexModes.POINT_TO_POINT, BravodexModes.DistanceSpace))
             {
                 if (ble)
                     list.Add(VideoItem.VideoItemEnum.AniSpaceBravodex);
                 else
                     list.AddRange(new[] { VideoItem.VideoItemEnum.AniSpacePhone, VideoItem.VideoItemEnum.VidSpaceSmallPhone, VideoItem.VideoItemEnum.VidSpaceLargePhone });
             }
-            else if (IsOneOf(mode, BravodexModes.Height, BravodexModes.DistanceHeight, BravodexModes.HeightMeasurement, BravodexModes.HEIGHTDIFF, BravodexModes.HeightDiff))
+            else if (IsOneOf(mode, BravodexModes.DistanceHeight, BravodexModes.HeightMeasurement, BravodexModes.HEIGHTDIFF))
             {
                 list.AddRange(ble ? new[] { VideoItem.VideoItemEnum.AniHeightBravodex } : new[] { VideoItem.VideoItemEnum.AniHeightPhone, VideoItem.VideoItemEnum.VidHeightPhone });
             }
@@ -227,7 +227,7 @@ namespace Bravodex.Classes
             {
                 list.AddRange(ble ? new[] { VideoItem.VideoItemEnum.AniInclineBravodex } : new[] { VideoItem.VideoItemEnum.AniInclinePhone, VideoItem.VideoItemEnum.VidInclinePhone });
             }
-            else if (IsOneOf(mode, BravodexModes.Angle, BravodexModes.DistanceAngle, BravodexModes.ANGLE_CONSTRUCTION, BravodexModes.ANGLE_SURVEY))
+            else if (IsOneOf(mode, BravodexModes.DistanceAngle, BravodexModes.ANGLE_CONSTRUCTION, BravodexModes.ANGLE_SURVEY))
             {
                 list.AddRange(ble ? new[] { VideoItem.VideoItemEnum.AniAngleBravodex } : new[] { VideoItem.VideoItemEnum.AniAnglePhone, VideoItem.VideoItemEnum.VidAnglePhone });
             }
@@ -472,6 +472,10 @@ namespace Bravodex.Classes
             else if (mode == BravodexModes.CIRCLE_CIRCLE2) name = "Circle";
             else if (mode == BravodexModes.CIRCLE_CIRCLE3) name = "Arc";
             else if (mode == BravodexModes.OBJECT_LINE) name = "Dist";
+            else if (mode == BravodexModes.PhoneWidth) name = "Width";
+            else if (mode == BravodexModes.Angle) name = "Angle";
+            else if (mode == BravodexModes.Height) name = "Height";
+            else if (mode == BravodexModes.Inclination) name = "Inclination";
 
             foreach (string key in new[] { "Mode_" + name, "universalText" + name, "item" + name })
             {

@@ -26,7 +26,7 @@ namespace Bravodex.Views
         {
             BravodexModes.Distance, BravodexModes.PhoneWidth, BravodexModes.Angle, BravodexModes.Height, BravodexModes.Inclination,
             BravodexModes.Object, BravodexModes.DistanceObject, BravodexModes.Space, BravodexModes.DistanceSpace,
-            BravodexModes.POINT_TO_POINT, BravodexModes.HeightMeasurement, BravodexModes.DistanceHeight, BravodexModes.Incline,
+            BravodexModes.HeightMeasurement, BravodexModes.DistanceHeight, BravodexModes.Incline,
             BravodexModes.DistanceIncline, BravodexModes.DistanceAngle
         };
 

@@ -139,6 +139,30 @@ namespace Bravodex.Tests.PhoneMeasuring
         }
 
         [Fact]
+        public void TheAngleAndHeightTilesShowDegreesAndMetres()
+        {
+            Phone phone = DistanceScreen(Recording("phone-move-1m.csv"));
+            // laid on one surface, then tipped 30 degrees about its long side onto the other: the angle between the surfaces
+            Do(phone, "tap buttonModeBack");
+            Do(phone, "tap cv_Mode_Angle");
+            Assert.Contains("now UniversalBravodexActivity", Do(phone, "tap itemAngle"));
+            Do(phone, "motion " + Csv(new Samples.Recording().Still(4).Turn(new double[] { 0, 1, 0 }, Math.PI / 6, 1.5).Move(0.03, 0, 0.01, 1).Still(2)));
+            string angle = Measure(phone);
+            Assert.Matches(@"^\d+°$", angle);
+            Assert.InRange(double.Parse(angle.TrimEnd('°'), CultureInfo.InvariantCulture), 29, 31);
+            Assert.Equal(angle, Cell(phone, 0));
+
+            // lifted 1.2 m
+            Do(phone, "tap buttonModeBack");
+            Do(phone, "tap cv_Mode_2D");
+            Assert.Contains("now UniversalBravodexActivity", Do(phone, "tap itemHeight"));
+            Do(phone, "motion " + Csv(new Samples.Recording().Still(4).Move(0, 0, 1.2, 2).Still(2)));
+            string height = Measure(phone);
+            Assert.InRange(Metres(height), 1.18, 1.22);
+            Assert.Equal(height, Cell(phone, 0));
+        }
+
+        [Fact]
         public void TheStillMovingIndicatorAndTimerBarFollowTheRecording()
         {
             // a slow slide (4 s) outlasts the timer bar's 3 s (60 ticks of 50 ms) for the phone

@@ -998,6 +998,7 @@ namespace Bravodex {
 			public const int App_Page_D_Website = 2131690501;
 			public const int App_ScreenPage_ACT_DRAW = 2131690502;
 			public const int BLE_NOT_PRESENT = 2131690503;
+			public const int Bad = 2131691203;
 			public const int BravodexControl_Moving = 2131690504;
 			public const int BravodexControl_Statonary = 2131690505;
 			public const int BravodexProURL = 2131690506;
@@ -1078,6 +1079,7 @@ namespace Bravodex {
 			public const int Okay = 2131690581;
 			public const int Option_Show_Date_Time_In_Msg = 2131690582;
 			public const int Pin1 = 2131690583;
+			public const int Poor = 2131691204;
 			public const int Proceed = 2131690584;
 			public const int Purchase = 2131690585;
 			public const int RequirementsNotMet = 2131690586;

@@ -1,3 +1,5 @@
+using System.Linq;
+
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
@@ -5,6 +7,8 @@ using Android.Views;
 using Android.Widget;
 
 using AndroidX.AppCompat.App;
+
+using BravaFen;
 
 using Bravodex.Classes;
 
@@ -73,7 +77,10 @@ namespace Bravodex.Activities
 
             var warning = GlobalItems.Warnings[GlobalItems.WarningIndex];
             _textTitle.Text = UtilityClass.GetWarningShortMessage(warning, false);
-            _textContent.Text = UtilityClass.GetWarningMessage(warning);
+            // the summary counts the warnings after it: its content is their messages
+            _textContent.Text = warning.WarningType == BravodexWarning.BravodexWarningType.Summary
+                ? string.Join("\n\n", GlobalItems.Warnings.Where(w => w != warning).Select(w => UtilityClass.GetWarningShortMessage(w, false) + ": " + UtilityClass.GetWarningMessage(w)))
+                : UtilityClass.GetWarningMessage(warning);
             _buttonLeft.Visibility = GlobalItems.WarningIndex > 0 ? ViewStates.Visible : ViewStates.Invisible;
             _buttonRight.Visibility = GlobalItems.WarningIndex < GlobalItems.Warnings.Count - 1 ? ViewStates.Visible : ViewStates.Invisible;
         }

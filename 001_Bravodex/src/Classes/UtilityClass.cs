@@ -606,13 +606,14 @@ namespace Bravodex.Classes
         }
 
         /// <summary>
-        /// The banner text of a measurement without warnings
+        /// The banner text of a measurement: its mode and its status (Good, Poor, Bad)
         /// </summary>
         public static string BuildHeaderString(Measurement m)
         {
             if (m == null)
                 return string.Empty;
-            return GetLocalizedMode(m.Mode) + ": " + Application.Context.GetString(Resource.String.Good);
+            string status = m.Status == MeasurementStatus.OK ? "Good" : m.Status.ToString();
+            return GetLocalizedMode(m.Mode) + ": " + (GetStringByName(status) ?? status);
         }
 
         /// <summary>

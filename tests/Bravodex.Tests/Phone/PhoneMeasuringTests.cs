@@ -122,14 +122,17 @@ namespace Bravodex.Tests.PhoneMeasuring
             Assert.EndsWith(" 2", Text(phone, "textViewAvgLabel"));
             Assert.InRange(Metres(Text(phone, "textViewAvgResult")), 0.75 + edges - 0.02, 0.75 + edges + 0.02);
 
-            // results this far apart: the average warns; its warnings turn right and left, and have a detail screen
+            // results this far apart: the average is poor and warns, in the warning's own words; its warnings turn right
+            // and left, and the detail screen gives each one's message
             string summary = Text(phone, "tvWarningBottom");
+            Assert.Equal(phone.Current.GetString(Resource.String.itemDist) + ": " + phone.Current.GetString(Resource.String.Poor), Text(phone, "tvWarningTop"));
             Assert.False(Shown(phone, "buttonWarningLeft"));
             Do(phone, "tap buttonWarningRight");
-            Assert.NotEqual(summary, Text(phone, "tvWarningBottom"));
+            Assert.Equal(phone.Current.GetString(Resource.String.WarnAverage), Text(phone, "tvWarningBottom"));
             Do(phone, "tap buttonWarningLeft");
             Assert.Equal(summary, Text(phone, "tvWarningBottom"));
             Assert.Contains("now ActivityWarningDetail", Do(phone, "tap buttonWarningDetail"));
+            Assert.Contains(phone.Current.GetString(Resource.String.WarnMsgAverage), Text(phone, "textContent"));
             Do(phone, "back");
 
             // clearing the newest cell leaves the first result alone in the average

@@ -1461,6 +1461,7 @@ namespace Bravodex.Model
                 UtilityClass.BuildSummaryString(ConsolidatedWarnings[0]);
             }
             FlagWarning = ConsolidatedWarnings.Count > 0;
+            Status = FlagWarning ? MeasurementStatus.Poor : MeasurementStatus.OK;
         }
 
         public bool IsAngular()

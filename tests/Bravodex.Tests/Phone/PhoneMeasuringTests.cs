@@ -117,20 +117,47 @@ namespace Bravodex.Tests.PhoneMeasuring
             Assert.EndsWith(" 2", Text(phone, "textViewAvgLabel"));
             Assert.InRange(Metres(Text(phone, "textViewAvgResult")), 0.75 + edges - 0.02, 0.75 + edges + 0.02);
 
-            // results this far apart: the average warns; its warnings turn right and left, and have a detail screen
+            // results this far apart: the average is poor and warns, in the warning's own words; its warnings turn right
+            // and left, and the detail screen gives each one's message
             string summary = Text(phone, "tvWarningBottom");
+            Assert.Equal(phone.Current.GetString(Resource.String.itemDist) + ": " + phone.Current.GetString(Resource.String.Poor), Text(phone, "tvWarningTop"));
             Assert.False(Shown(phone, "buttonWarningLeft"));
             Do(phone, "tap buttonWarningRight");
-            Assert.NotEqual(summary, Text(phone, "tvWarningBottom"));
+            Assert.Equal(phone.Current.GetString(Resource.String.WarnAverage), Text(phone, "tvWarningBottom"));
             Do(phone, "tap buttonWarningLeft");
             Assert.Equal(summary, Text(phone, "tvWarningBottom"));
             Assert.Contains("now ActivityWarningDetail", Do(phone, "tap buttonWarningDetail"));
+            Assert.Contains(phone.Current.GetString(Resource.String.WarnMsgAverage), Text(phone, "textContent"));
             Do(phone, "back");
 
             // clearing the newest cell leaves the first result alone in the average
             Do(phone, "tap rvr_buttonClear");
             Assert.EndsWith(" 1", Text(phone, "textViewAvgLabel"));
             Assert.Equal(first, Text(phone, "textViewAvgResult"));
+        }
+
+        [Fact]
+        public void TheAngleAndHeightTilesShowDegreesAndMetres()
+        {
+            Phone phone = DistanceScreen(Recording("phone-move-1m.csv"));
+            // laid on one surface, then tipped 30 degrees about its long side onto the other: the angle between the surfaces
+            Do(phone, "tap buttonModeBack");
+            Do(phone, "tap cv_Mode_Angle");
+            Assert.Contains("now UniversalBravodexActivity", Do(phone, "tap itemAngle"));
+            Do(phone, "motion " + Csv(new Samples.Recording().Still(4).Turn(new double[] { 0, 1, 0 }, Math.PI / 6, 1.5).Move(0.03, 0, 0.01, 1).Still(2)));
+            string angle = Measure(phone);
+            Assert.Matches(@"^\d+°$", angle);
+            Assert.InRange(double.Parse(angle.TrimEnd('°'), CultureInfo.InvariantCulture), 29, 31);
+            Assert.Equal(angle, Cell(phone, 0));
+
+            // lifted 1.2 m
+            Do(phone, "tap buttonModeBack");
+            Do(phone, "tap cv_Mode_2D");
+            Assert.Contains("now UniversalBravodexActivity", Do(phone, "tap itemHeight"));
+            Do(phone, "motion " + Csv(new Samples.Recording().Still(4).Move(0, 0, 1.2, 2).Still(2)));
+            string height = Measure(phone);
+            Assert.InRange(Metres(height), 1.18, 1.22);
+            Assert.Equal(height, Cell(phone, 0));
         }
 
         [Fact]

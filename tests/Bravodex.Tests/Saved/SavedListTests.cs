@@ -161,7 +161,7 @@ namespace Bravodex.Tests.Saved
             using (var reader = new StreamReader(Assert.Single(zip.Entries, e => e.Name == "Transfer_1.txt").Open()))
             {
                 var tf = JsonConvert.DeserializeObject<MeasurementTransferFile>(reader.ReadToEnd());
-                Assert.Equal(("Hallway", "Polygon", Value(polygon)), (tf.Name, tf.Mode, tf.Result));
+                Assert.Equal(("Hallway", BravodexModes.Polygon, Value(polygon)), (tf.Name, Enum.Parse<BravodexModes>(tf.Mode), tf.Result));
                 BravodexResult result = BravodexResult.Import(Assert.Single(tf.Measurements), S.UserID, BravodexModes.Polygon);
                 Assert.Equal(polygon.ResultMk3.Lengths, result.Lengths);
             }

@@ -79,7 +79,8 @@ namespace Bravodex.Tests.Saved
         {
             Phone phone = Start(NewData());
             Measurement[] heights = { Measured(BravodexModes.Height, 0, 0, 1.0), Measured(BravodexModes.Height, 0, 0, 1.1) };
-            Measurement polygon = Measured(BravodexModes.Polygon, 1, 0, 0, 0, 0.5, 0);
+            // as the drawing screen measures on the main menu's Mapper tile
+            Measurement polygon = Measured(BravodexModes.Mapper, 1, 0, 0, 0, 0.5, 0);
 
             // the single-value screen gets the measurements back from measuring (the phone's job); "save avg" names and stores them
             Run(phone, "tap cv_Mode_2D", "tap itemHeight");
@@ -128,6 +129,16 @@ namespace Bravodex.Tests.Saved
             Assert.Contains("now UniversalBravodexActivity", Run(phone, "item " + List + " 0", "tap savedMeasFullOpenButton"));
             Assert.EndsWith("~ 2", Text(phone, "textViewAvgLabel"));
             Assert.Equal(heights.Select(m => m.ResultMk3.Lengths.Single()), Measurements.Select(m => m.ResultMk3.Lengths.Single()));
+
+            // a saved drawing opens on the drawing screen: its value and its sketch
+            Do(phone, "tap buttonAvgSaved");
+            Assert.Equal(new[] { "Big kitchen", "Hallway" }, Column(phone, List, Resource.Id.tvName));
+            Assert.Contains("now ActivityDrawMeasurement", Run(phone, "item " + List + " 1", "tap savedMeasFullOpenButton"));
+            Assert.Equal(ZalleVik.Units.FindLinearWithID(S.UnitID_Linear).Convert(polygon.ResultMk3.DistanceToDate), Text(phone, "TVValue1"));
+            string png = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+            Do(phone, "draw canvasView " + png);
+            using (SkiaSharp.SKBitmap sketch = SkiaSharp.SKBitmap.Decode(png))
+                Assert.InRange(sketch.Pixels.Count(p => p == SkiaSharp.SKColors.White), 500, sketch.Pixels.Length / 10);
         }
 
         [Fact]

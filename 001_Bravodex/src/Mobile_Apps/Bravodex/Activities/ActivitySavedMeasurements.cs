@@ -346,7 +346,10 @@ namespace Bravodex.Activities
                 GlobalItems.BravodexMode == BravodexModes.SlopeDegrees ||
                 GlobalItems.BravodexMode == BravodexModes.HorizontalDistance ||
                 GlobalItems.BravodexMode == BravodexModes.DualAngledLine ||
-                GlobalItems.BravodexMode == BravodexModes.DualAngledLineAverage)
+                GlobalItems.BravodexMode == BravodexModes.DualAngledLineAverage ||
+                GlobalItems.BravodexMode == BravodexModes.Measure3DPoints ||
+                GlobalItems.BravodexMode == BravodexModes.MeasurePolygon ||
+                GlobalItems.BravodexMode == BravodexModes.Measure3DTraverse)
             {
                 // These don't slide out - the GetValue cannot be performed twice
                 newTo = MeasureUsingReturnTo.DrawMeasurement;

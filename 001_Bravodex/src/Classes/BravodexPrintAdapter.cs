@@ -249,7 +249,7 @@ namespace Bravodex.Classes
                 mathsTextPaint.GetTextBounds(m.Title, 0, m.Title.Length, r);
                 canvas.DrawText(m.Title, w * 0.1f, top, mathsTextPaint);
 
-                var val = GlobalItems.Unit_Linear.ConvertPlainText(m.Value, true);
+                var val = m.RenderMeasurementValue();
                 canvas.DrawText(val, w * 0.9f, top, value1TextPaint);
 
                 var val2 = m.MeasureDateTime.ToString();

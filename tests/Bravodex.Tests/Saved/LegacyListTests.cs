@@ -91,11 +91,11 @@ namespace Bravodex.Tests.Saved
             string pdf = PrintManager.PrintedFiles.Skip(printed).Single();
             Assert.Equal(Path.Combine(Environment.GetEnvironmentVariable("BRAVODEX_DATA"), "print", "BravodexMeasurements.pdf"), pdf);
 
-            // title, value (the adapter prints every value in the linear unit) and date of each, page number, footer
+            // title, value (in its mode's unit, as the list shows it) and date of each, page number, footer
             string[] text = PdfText(pdf);
-            var unit = ZalleVik.Units.FindLinearWithID(S.UnitID_Linear);
             Assert.Equal(new[] { "Copyright \u00a9 " + DateTime.Now.Year + " Bravodex", "Page 1 of 1",
-                "Wall", unit.ConvertPlainText(2.5, true), taken.ToString(), "Roof", unit.ConvertPlainText(30, true), taken.ToString() }, text);
+                "Wall", ZalleVik.Units.FindLinearWithID(S.UnitID_Linear).ConvertPlainText(2.5, true), taken.ToString(),
+                "Roof", ZalleVik.Units.FindAngleWithID(S.UnitID_Angle).ConvertPlainText(30, true), taken.ToString() }, text);
         }
 
         /// <summary>The text of a PDF as Skia writes it: each text object's glyphs (hex, Identity-H) through the ToUnicode map.</summary>

@@ -83,8 +83,10 @@ namespace Bravodex.Tests.Module
             Assert.IsType<ActivityMeasureUsing>(phone.Current); // my modules keeps no history
             Run(phone, "tap imBravodexONE", "item RV_List 0", "tap B_UseThis");
             Assert.IsType<ActivityIntroBravodexDevice>(phone.Current);
-            Assert.Equal(("Bravodex-0001", true, false), (S.BleDeviceName, S.FlagUseBLE, S.FlagUsePhone));
             Assert.Same(Mod("BDX0001"), Global("SelectedModule"));
+            // the choice is kept over a restart
+            ColdStart(Environment.GetEnvironmentVariable("BRAVODEX_DATA"));
+            Assert.Equal(("Bravodex-0001", true, false), (S.BleDeviceName, S.FlagUseBLE, S.FlagUsePhone));
         }
 
         [Fact]

@@ -95,6 +95,7 @@ namespace Bravodex.Activities
                     GlobalItems.S.FlagUseBLE = true;
                     GlobalItems.S.FlagUsePhone = false;
                     GlobalItems.S.BleDeviceName = mod.Name;
+                    GlobalItems.S.Save();
 
                     GlobalItems.SelectedModule = mod;
 

@@ -24,7 +24,7 @@ namespace Bravodex.Tests.Settings
             Do(phone, "tap epmcw_Distance");
             // a mode that needs a Bravodex ONE sends the phone's user to the web site instead
             Do(phone, "tap epDistance4Point");
-            Assert.Contains("intent android.intent.action.VIEW", Do(phone, "screen"));
+            Assert.Matches(@"intent android\.intent\.action\.VIEW https://\S+\n", Do(phone, "screen") + "\n");
             Assert.IsType<Activities.TutMenuActivity>(phone.Current);
             Assert.Contains("now TutVideoActivity", Do(phone, "tap epMeasuringObject"));
             Assert.Contains(phone.Current.GetString(Resource.String.tut_pop_welcome), Do(phone, "screen"));

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -27,7 +28,7 @@ namespace AndroidHost
 
     public class Phone
     {
-        const string Commands = "screen, tap ID, longtap ID, type ID TEXT, item ID N [CHILDID], scroll ID DX, swipe ID left|right, dialog positive|negative|neutral|N, back, wait MS, motion FILE, draw ID FILE.png, quit";
+        const string Commands = "screen, tap ID [X Y], longtap ID, type ID TEXT, item ID N [CHILDID], scroll ID DX, swipe ID left|right, dialog positive|negative|neutral|N, back, wait MS, motion FILE, draw ID FILE.png, quit";
 
         readonly Assembly app;
         readonly Dictionary<string, int> ids = new Dictionary<string, int>();
@@ -134,7 +135,7 @@ namespace AndroidHost
             switch (p[0].ToLowerInvariant())
             {
                 case "screen": return Screen();
-                case "tap": return Tap(Find(Arg(p, 1))) ? "ok" : "ok (nothing handled the tap)";
+                case "tap": return Tap(Find(Arg(p, 1)), p.Length > 2 ? new[] { Pixels(p, 2), Pixels(p, 3) } : null) ? "ok" : "ok (nothing handled the tap)";
                 case "longtap":
                     // a view that takes no long tap leaves it to its parent (e.g. a list row's label), as on a phone
                     for (View at = Usable(Find(Arg(p, 1))); at != null; at = at.Parent) if (at.PerformLongClick()) return "ok";
@@ -193,6 +194,8 @@ namespace AndroidHost
 
         static string Arg(string[] p, int i) => i < p.Length ? p[i] : throw new PhoneException("missing argument (" + Commands + ")");
 
+        static float Pixels(string[] p, int i) => float.TryParse(Arg(p, i), NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : throw new PhoneException("tap ID [X Y]");
+
         /// <summary>The line after its first n words, spaces kept.</summary>
         static string Rest(string line, int n)
         {
@@ -231,12 +234,12 @@ namespace AndroidHost
             return v;
         }
 
-        /// <summary>A finger taps the view's middle: its touch handling, else its click; a view that takes neither
-        /// (a label in a card) leaves the tap to its parent, as on a phone.</summary>
-        bool Tap(View v)
+        /// <summary>A finger taps the view's middle, or X Y (pixels from its top left corner): its touch handling, else its
+        /// click; a view that takes neither (a label in a card) leaves the tap to its parent, as on a phone.</summary>
+        bool Tap(View v, float[] point = null)
         {
             Usable(v);
-            float x = v.Width / 2f, y = v.Height / 2f;
+            float x = point?[0] ?? v.Width / 2f, y = point?[1] ?? v.Height / 2f;
             for (View at = v; at != null; at = at.Parent)
             {
                 long t = UiQueue.Now;

@@ -3,6 +3,7 @@
 //   screen                     the current activity, its shown views (id name, type, text, state), the open dialog
 //                              with its buttons, items and views, new toasts and outgoing intents
 //   tap ID | longtap ID        tap (or long-tap) the view with that Resource.Id name
+//   tap ID X Y                 tap the view at X Y, pixels from its top left corner (e.g. a side of the sketch)
 //   type ID TEXT               set the text of an EditText (the rest of the line, spaces kept); ID "-": the text
 //                              box without id in the open dialog; a NumberPicker ID turns to the value TEXT
 //   item ID N [CHILDID]        tap row N of a list (RecyclerView), or the view CHILDID in that row

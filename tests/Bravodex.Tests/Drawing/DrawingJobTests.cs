@@ -136,14 +136,14 @@ namespace Bravodex.Tests.Drawing
             });
         }
 
-        /// <summary>A tap on the sketch halfway between two drawn points (the middle of a side).</summary>
+        /// <summary>A tap on the sketch (the host's tap ID X Y) halfway between two drawn points (the middle of a side).</summary>
         static void TapSide(Phone phone, int from, int to)
         {
             Do(phone, "draw canvasView " + Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png"));
             var canvas = phone.Find("canvasView");
             float scale = Math.Min(canvas.Width, canvas.Height);
             double[] a = VM.Points[from].XYZ, b = VM.Points[to].XYZ;
-            Touch(phone, (canvas.Width / 2f + (float)(a[0] + b[0]) / 2 * scale, canvas.Height / 2f - (float)(a[1] + b[1]) / 2 * scale));
+            Do(phone, FormattableString.Invariant($"tap canvasView {canvas.Width / 2f + (float)(a[0] + b[0]) / 2 * scale} {canvas.Height / 2f - (float)(a[1] + b[1]) / 2 * scale}"));
         }
 
         [Fact]

@@ -77,14 +77,16 @@ namespace Bravodex.Tests.PhoneMeasuring
             foreach (string id in new[] { "butNext", "butNext", "But_Next", "rbMetric", "butNext" }) Do(phone, "tap " + id);
             Assert.Contains("now CaseDimQuestionActivity", Do(phone, "tap imPhone"));
             Assert.Contains("now PhoneDimensionsActivity", Do(phone, "tap butNext"));
-            // the rulers turn to the saved sizes once the screen shows
-            Until(phone, () => phone.Find("hsvWidth").ScrollX > 0);
+            Do(phone, "motion " + Recording("phone-calibrate.csv"));
+            // a wider phone: the rulers turn to the saved sizes on a timer once the screen shows, so the user drags the
+            // width ruler again if it jumped back
             double width = S.CaseWidth;
             string shown = Text(phone, "tvWidthValue");
-            Do(phone, "scroll hsvWidth 400");
-            Until(phone, () => Text(phone, "tvWidthValue") != shown);
-
-            Do(phone, "motion " + Recording("phone-calibrate.csv"));
+            Until(phone, () =>
+            {
+                if (Text(phone, "tvWidthValue") == shown) Do(phone, "scroll hsvWidth 400");
+                return Text(phone, "tvWidthValue") != shown;
+            });
             Assert.Contains("now CalibrateActivity", Do(phone, "tap butNext"));
             Assert.True(S.CaseWidth > width);
             Until(phone, () => Shown(phone, "CalButton_NextStep"), 40);

@@ -134,7 +134,7 @@ namespace Bravodex.Tests.Saved
 
             // a saved drawing opens on the drawing screen: its value and its sketch
             Do(phone, "tap buttonAvgSaved");
-            Until(phone, () => Column(phone, List, Resource.Id.tvName).SequenceEqual(new[] { "Big kitchen", "Hallway" }));
+            Shows(phone, List, Resource.Id.tvName, "Big kitchen", "Hallway");
             Assert.Contains("now ActivityDrawMeasurement", Run(phone, "item " + List + " 1", "tap savedMeasFullOpenButton"));
             Assert.Equal(ZalleVik.Units.FindLinearWithID(S.UnitID_Linear).Convert(polygon.ResultMk3.DistanceToDate), Text(phone, "TVValue1"));
             string png = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");

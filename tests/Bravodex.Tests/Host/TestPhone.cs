@@ -61,6 +61,17 @@ namespace Bravodex.Tests.Host
             try { return phone.Find(id).IsShown; } catch (PhoneException) { return false; }
         }
 
+        /// <summary>On the mode's screen: start measuring with the phone moving as its recording says, wait for the result,
+        /// finish; the result the measuring screen showed.</summary>
+        public static string Measure(Phone phone)
+        {
+            Assert.Contains("now MeasuringActivity", Do(phone, "tap buttonStartMeasurement"));
+            Until(phone, () => Shown(phone, "activity_measuring_buttonFinish"));
+            string result = Text(phone, "activity_measuring_textResult");
+            Assert.Contains("now UniversalBravodexActivity", Do(phone, "tap activity_measuring_buttonFinish"));
+            return result;
+        }
+
         public static string Text(Phone phone, string id) => ((TextView)phone.Find(id)).Text;
 
         /// <summary>A user back after the first run (its own job, marked done), with these settings: a first start on the

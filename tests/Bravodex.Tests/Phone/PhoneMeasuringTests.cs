@@ -58,16 +58,6 @@ namespace Bravodex.Tests.PhoneMeasuring
         }
 
 
-        /// <summary>Start measurement, wait for the result, finish: the result the measuring screen showed.</summary>
-        static string Measure(Phone phone)
-        {
-            Assert.Contains("now MeasuringActivity", Do(phone, "tap buttonStartMeasurement"));
-            Until(phone, () => Shown(phone, "activity_measuring_buttonFinish"));
-            string result = Text(phone, "activity_measuring_textResult");
-            Assert.Contains("now UniversalBravodexActivity", Do(phone, "tap activity_measuring_buttonFinish"));
-            return result;
-        }
-
         [Fact]
         public void SettingUpThePhoneAsksTheSizeCalibratesOnSixFacesAndKeepsBoth()
         {

@@ -35,14 +35,6 @@ namespace Bravodex.Tests.Settings
             return phone;
         }
 
-        /// <summary>Start measurement on the mode's screen with the phone moving as the recording says, then finish.</summary>
-        internal static void Measure(Phone phone)
-        {
-            Assert.Contains("now MeasuringActivity", Do(phone, "tap buttonStartMeasurement"));
-            Until(phone, () => Shown(phone, "activity_measuring_buttonFinish"));
-            Assert.Contains("now UniversalBravodexActivity", Do(phone, "tap activity_measuring_buttonFinish"));
-        }
-
 
         [Fact]
         public void EachSettingsCardOpensItsScreenSoundsAreKeptAndResetRestoresTheDefaults()

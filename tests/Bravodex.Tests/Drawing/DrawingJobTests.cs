@@ -92,7 +92,7 @@ namespace Bravodex.Tests.Drawing
             Phone phone = Measured();
             Do(phone, "tap buttonTools");
             // named before they are used
-            Assert.All(new[] { "button_join", "button_squareup" }, b => Assert.NotEmpty(Text(phone, b)));
+            Assert.All(new[] { "button_ignorepoint", "button_extrapolate", "button_join", "button_squareup", "button_show_hide_point_warnings" }, b => Assert.NotEmpty(Text(phone, b)));
             Do(phone, "tap button_join");
             Assert.True(Result.HasToolOfType(typeof(BravodexMergePointsTool)));
             Do(phone, "tap buttonTools");

@@ -338,6 +338,13 @@ namespace Bravodex.Activities
 				{
 					timeout--;
 
+					if (mBusyDialog == null)
+					{
+						timer?.Stop();
+						timer = null;
+						return;
+					}
+
 					if((GlobalItems.FlagDebugDataFileReady && GlobalItems.FlagDebugSettingsFileReady) || timeout <= 0)
 					{
 						timer.Stop();
@@ -349,8 +356,8 @@ namespace Bravodex.Activities
 							{
 							mBusyDialog.Cancel();
 							mBusyDialog = null;
-							}
 							SendSupportEmail();
+							}
 						});
 					}
 				});

@@ -1393,7 +1393,7 @@ namespace Bravodex.Activities
 
             if (GlobalItems.AverageM != null)
             {
-                if (GlobalItems.AverageM.WarningIdx > GlobalItems.AverageM.ConsolidatedWarnings.Count)
+                if (GlobalItems.AverageM.WarningIdx >= GlobalItems.AverageM.ConsolidatedWarnings.Count)
                 {
                     GlobalItems.AverageM.WarningIdx = 0;
                 }

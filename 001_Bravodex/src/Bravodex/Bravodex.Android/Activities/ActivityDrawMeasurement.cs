@@ -491,7 +491,7 @@ namespace Bravodex.Activities
         {
             SKBitmap bitmap = new SKBitmap(1024, 1200, SKColorType.Rgba8888, SKAlphaType.Opaque);
             SKCanvas canvas = new SKCanvas(bitmap);
-            SkiaCanvas_Draw_NormCanvas(canvas, new SKSize(1024, 1200), 1200, false, true, true, filename);
+            SkiaCanvas_Draw_NormCanvas(canvas, new SKSize(1024, 1200), 1024, false, true, true, filename);
             string ExportPath = System.IO.Path.Combine(Android.App.Application.Context.FilesDir.AbsolutePath, "Export");
             if (!Directory.Exists(ExportPath))
             {

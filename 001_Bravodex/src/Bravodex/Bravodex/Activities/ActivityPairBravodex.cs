@@ -580,6 +580,7 @@ namespace Bravodex.Activities
             ButNext.Text = UtilityClass.GetArrowButtonText(GetString(Resource.String.ContinueWithoutPairing), false);
             ButNext.SetTypeface(GlobalItems.tfAvenirBook, TypefaceStyle.Normal);
             ButNext.SetTextSize(ComplexUnitType.Sp, 18);
+            ButNext.Click -= ButNext_Click;
             ButNext.Click += ButNext_Click;
             ButNext.Visibility = mFlagShowNext ? ViewStates.Visible : ViewStates.Gone;
             
@@ -587,6 +588,7 @@ namespace Bravodex.Activities
             ButLeft.Text = UtilityClass.GetArrowButtonText(GetString(Resource.String.Cancel), true);
             ButLeft.SetTypeface(GlobalItems.tfAvenirBook, TypefaceStyle.Normal);
             ButLeft.SetTextSize(ComplexUnitType.Sp, 18);
+            ButLeft.Click -= ButLeft_Click;
             ButLeft.Click += ButLeft_Click;
             ButLeft.Visibility = (!mFlagShowNext) ? ViewStates.Visible : ViewStates.Gone;
 

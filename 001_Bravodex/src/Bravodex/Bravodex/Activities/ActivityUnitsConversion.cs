@@ -28,6 +28,7 @@ namespace Bravodex.Activities
         private Button butIntro;
         private bool AllowPhone = false;
         private bool AllowBravodex = false;
+        private bool PermissionsRequested = false;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -236,6 +237,11 @@ namespace Bravodex.Activities
             {
                 return true;
             }
+            if (PermissionsRequested)
+            {
+                return false;
+            }
+            PermissionsRequested = true;
 
             if (ShouldShowRequestPermissionRationale(Android.Manifest.Permission.AccessFineLocation) ||
                 ShouldShowRequestPermissionRationale(Android.Manifest.Permission.BluetoothAdmin) ||

@@ -75,7 +75,7 @@ namespace Bravodex.Tests.Module
 
             // remove it: the server lets it go
             Run(phone, "tap IB_Delete", "dialog positive");
-            Assert.Equal(new[] { "BDX0001" }, Rows(phone, "RV_List", "tvDeviceSerialNumber"));
+            Until(phone, () => Rows(phone, "RV_List", "tvDeviceSerialNumber").SequenceEqual(new[] { "BDX0001" }));
             Assert.Equal(0, (int)ws.ModuleOnServer("BDX0002")["OwnerId"]);
 
             // add another leads to the pair screen; back, use the one left

@@ -248,34 +248,44 @@ namespace Bravodex.Activities
             alert.SetMessage(str);
             alert.SetPositiveButton(GetString(Resource.String.ed_Delete), (s, _e) =>
             {
-                PhoneAppWebService.PhoneAppWebService ws = new PhoneAppWebService.PhoneAppWebService();
-                foreach (BravodexModule mod in listRemove)
+                Task.Run(() =>
                 {
-                    bool success = false;
-
-                    JObject jReply = ws.DeRegisterModuleForUser((int)GlobalItems.S.UserID_DB, mod.SerialNumber);
-                    if (jReply != null)
+                    PhoneAppWebService.PhoneAppWebService ws = new PhoneAppWebService.PhoneAppWebService();
+                    List<BravodexModule> listDone = new List<BravodexModule>();
+                    foreach (BravodexModule mod in listRemove)
                     {
-                        int status = jReply["status"].ToObject<int>();
-                        if ( status == 1)
-                            success = true;
+                        bool success = false;
+
+                        JObject jReply = ws.DeRegisterModuleForUser((int)GlobalItems.S.UserID_DB, mod.SerialNumber);
+                        if (jReply != null)
+                        {
+                            int status = jReply["status"].ToObject<int>();
+                            if ( status == 1)
+                                success = true;
+                        }
+
+                        if (success)
+                            listDone.Add(mod);
                     }
 
-                    if (success)
-                        GlobalItems.Bravodexs.Remove(mod);
-                }
+                    RunOnUiThread(() =>
+                    {
+                        foreach (BravodexModule mod in listDone)
+                            GlobalItems.Bravodexs.Remove(mod);
 
-                Bravodex.Model.BravodexModuleExtensions.Export(GlobalItems.Bravodexs);
+                        Bravodex.Model.BravodexModuleExtensions.Export(GlobalItems.Bravodexs);
 
-                adapter.NotifyDataSetChanged();
-                m_NumSelected = 0;
+                        adapter.NotifyDataSetChanged();
+                        m_NumSelected = 0;
 
-                m_IB_Cancel.Visibility = ViewStates.Invisible;
-                m_IB_Delete.Visibility = ViewStates.Invisible;
-                m_IB_Share.Visibility = ViewStates.Invisible;
-                m_IB_Info.Visibility = ViewStates.Invisible;
-                m_B_UseThis.Visibility = ViewStates.Gone;
-                GlobalItems.SFX.PlaySFX(GlobalItems.SFX.SfxClearCancel);
+                        m_IB_Cancel.Visibility = ViewStates.Invisible;
+                        m_IB_Delete.Visibility = ViewStates.Invisible;
+                        m_IB_Share.Visibility = ViewStates.Invisible;
+                        m_IB_Info.Visibility = ViewStates.Invisible;
+                        m_B_UseThis.Visibility = ViewStates.Gone;
+                        GlobalItems.SFX.PlaySFX(GlobalItems.SFX.SfxClearCancel);
+                    });
+                });
             });
             alert.SetNegativeButton(GetString(Resource.String.ed_Cancel), (s, _e) => {return; });
             AndroidX.AppCompat.App.AlertDialog d = alert.Create();

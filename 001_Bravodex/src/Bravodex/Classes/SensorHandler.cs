@@ -309,6 +309,8 @@ namespace Bravodex.Classes
         public void Start(BravodexModes mode = BravodexModes.Standard)
         {
             Mode = mode;
+            StopFlag = false;
+            FlagStopEngineThread = false;
 
             if (GlobalItems.S.FlagUseBLE && mode != BravodexModes.Standard) // BLE MODULE
             {
@@ -386,6 +388,11 @@ namespace Bravodex.Classes
                 if (gyroscope == null)
                 {
                     gyroscope = _sensorManager.GetDefaultSensor(SensorType.Gyroscope);
+                }
+
+                if ((accelerometer == null) || (gyroscope == null))
+                {
+                    return;
                 }
 
                 //check which min delay is high, switch one them if necessary

@@ -881,6 +881,7 @@ namespace Bravodex.Model
                     ret.DateTime = System.DateTime.Now;
                     ret.IndiMeasurements = measurements;
 
+                    bool noResult = false;
                     switch (mode)
                     {
                         case BravodexModes.POINT_TO_POINT:
@@ -1166,6 +1167,47 @@ namespace Bravodex.Model
                                 ret.Piperun = r;
                             }
                             break;
+                        case BravodexModes.CIRCLE_CIRCLE2:
+                            {
+                                List<BravodexCircleResult> rets = new List<BravodexCircleResult>();
+                                foreach (Measurement m in measurements)
+                                {
+                                    if (m.Circle != null)
+                                    {
+                                        rets.Add(m.Circle);
+                                    }
+                                }
+                                ret.Circle = new BravodexCircleResult();
+                                Tuple<double, bool> ret2;
+                                switch (GlobalItems.S.CircleResultMode)
+                                {
+                                    case 0:
+                                    default:
+                                        ret2 = rets.AverageAndTest(
+                                            item => item.Radius, AVERAGE_THRESHOLD, AVERAGE_MINIMUM_M);
+                                        ret.Circle.Radius = ret2.Item1;
+                                        break;
+                                    case 1:
+                                        ret2 = rets.AverageAndTest(
+                                            item => item.Diameter, AVERAGE_THRESHOLD, AVERAGE_MINIMUM_M);
+                                        ret.Circle.Diameter = ret2.Item1;
+                                        break;
+                                    case 2:
+                                        ret2 = rets.AverageAndTest(
+                                            item => item.Circumference, AVERAGE_THRESHOLD, AVERAGE_MINIMUM_M);
+                                        ret.Circle.Circumference = ret2.Item1;
+                                        break;
+                                    case 3:
+                                        ret2 = rets.AverageAndTest(
+                                            item => item.Area, AVERAGE_THRESHOLD, AVERAGE_MINIMUM_M);
+                                        ret.Circle.Area = ret2.Item1;
+                                        break;
+                                }
+                                ret.Circle.Confidence = rets.Min(item => item.Confidence);
+                                ret.Circle.AddAverageWarning(ret2.Item2);
+                                ret.FlagWarning = ret2.Item2;
+                            }
+                            break;
                         case BravodexModes.CIRCLE_CIRCLE3:
                             {
                                 List<BravodexCircleResult> rets = new List<BravodexCircleResult>();
@@ -1404,6 +1446,8 @@ namespace Bravodex.Model
                         case BravodexModes.AREA_POLYGONAL_2D:
                         case BravodexModes.DIGITAL_LEVEL:
                         default:
+                            ret._value = measurements.Average(item => item.Value);
+                            noResult = true;
                             break;
                     }
                     //If there's an error, replace the result with an average and add an "unreliable" warning
@@ -1411,8 +1455,8 @@ namespace Bravodex.Model
                     ret.FlagAverage = true;
                     ret.FlagBadAverage = ret.FlagWarning;
 
-                    //Even if there's an average - it's a real one so remove fake flag
-                    ret._flagNoResult = false;
+                    //Keep the plain value flag only where no combined result was built
+                    ret._flagNoResult = noResult;
                 }
             }
             if(ret==null)
@@ -1905,7 +1949,6 @@ namespace Bravodex.Model
                 foreach(string _m in _indis)
                 {
                     Measurement _mi = Measurement.Import(_m);
-                    _mi.MeasurementCompleted(false);
                     ret.IndiMeasurements.Add(_mi);
                 }
             }
@@ -1918,9 +1961,10 @@ namespace Bravodex.Model
                     ret.ResultMk3.FlagAutoIgnore = true;
                 }
             }
-            ret.Status = (MeasurementStatus)Enum.Parse(typeof(MeasurementStatus), saveFile["MeasurementStatus"].ToString(), true);
             ret._value = (double)saveFile["_value"];
             ret.MeasurementCompleted(false);
+            ret.FlagWarning = (bool)saveFile["FlagWarning"];
+            ret.Status = (MeasurementStatus)Enum.Parse(typeof(MeasurementStatus), saveFile["MeasurementStatus"].ToString(), true);
             ret.FromSaved = true;
             return ret;
         }

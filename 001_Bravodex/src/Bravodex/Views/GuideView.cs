@@ -676,10 +676,10 @@ namespace Bravodex.Views
 
                 int mh = MSL.Height;
 
-                if (mh < th)
+                if (mh < th || th <= 0)
                 {
                     flagGetBig = false;
-                    textYOfs = (th-mh)/2;
+                    textYOfs = Math.Max(0, (th-mh)/2);
                 }
                 else
                 {

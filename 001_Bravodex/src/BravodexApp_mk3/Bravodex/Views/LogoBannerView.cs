@@ -130,7 +130,7 @@ namespace Bravodex.Views {
             heightMeasureSpec = MeasureSpec.MakeMeasureSpec(height, MeasureSpecMode.Exactly);
 
             // Position buttons at vert center of banner
-            int buttonMarginVert = (int)Math.Round(size * 0.14 - (Resources.DisplayMetrics.Density * (float)GlobalItems.ButtonSize) / (float)2);
+            int buttonMarginVert = (int)Math.Round((size * 0.14 - (Resources.DisplayMetrics.Density * (float)GlobalItems.ButtonSize)) / (float)2);
 
             // Position buttons 8% of the width from left or right
             int buttonMarginHorz = (int)Math.Round(size * 0.08);

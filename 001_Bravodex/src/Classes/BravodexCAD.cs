@@ -46,7 +46,7 @@ namespace Bravodex.Classes
                     else
                     {
                         string line = "\"" + unit.ConvertPlainText(cadPoint.xyz[0], false) + "\",\"" + unit.ConvertPlainText(cadPoint.xyz[1], false) + "\",\"" + unit.ConvertPlainText(cadPoint.xyz[2], false) + "\"";
-                        line += ",\"" + deg.ConvertPlainText(cadPoint.ypr[0], false) + "\",\"" + deg.ConvertPlainText(cadPoint.ypr[1], false) + "\",\"" + deg.ConvertPlainText(cadPoint.ypr[2], false) + "\"";
+                        line += ",\"" + deg.ConvertPlainText(cadPoint.ypr[0], false) + "\",\"" + deg.ConvertPlainText(cadPoint.ypr[2], false) + "\",\"" + deg.ConvertPlainText(cadPoint.ypr[1], false) + "\"";
                         outputFile.WriteLine(line);
                     }
                     outputFile.Flush();

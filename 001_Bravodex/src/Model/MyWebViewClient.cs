@@ -31,7 +31,8 @@ namespace Bravodex.Classes
         public override void OnReceivedHttpError(WebView view, IWebResourceRequest request, WebResourceResponse errorResponse)
         {
             base.OnReceivedHttpError(view, request, errorResponse);
-            Error?.Invoke(view, true);
+            if (request.IsForMainFrame)
+                Error?.Invoke(view, true);
         }
     }
 }

@@ -175,7 +175,7 @@ namespace Android.Webkit
         public bool JavaScriptEnabled { get; set; }
     }
 
-    public interface IWebResourceRequest { Android.Net.Uri Url { get; } }
+    public interface IWebResourceRequest { Android.Net.Uri Url { get; } bool IsForMainFrame { get; } }
     public class WebResourceError : Java.Lang.Object { }
     public class WebResourceResponse : Java.Lang.Object { }
     public class SslErrorHandler : Java.Lang.Object

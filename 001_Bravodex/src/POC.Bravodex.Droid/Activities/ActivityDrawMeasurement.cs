@@ -162,7 +162,11 @@ namespace Bravodex.Activities
                     }
                 }
 
-                if (point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.IGNORED)
+                if (point == null)
+                {
+                    buttonIgnore.Enabled = false;
+                }
+                else if (point.BravodexPointType == BravodexPoint.BravodexPointTypeEnum.IGNORED)
                 {
                     buttonIgnore.Text = GetString(Resource.String.unignore_point);
                 }

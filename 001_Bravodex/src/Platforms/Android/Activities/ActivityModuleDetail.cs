@@ -146,10 +146,11 @@ namespace Bravodex.Activities
             // Validate the module selection
             if (SelectedModule == null)
             {
-                SelectedModule = GlobalItems.Bravodexs.First();
+                SelectedModule = GlobalItems.Bravodexs.FirstOrDefault();
                 if (SelectedModule == null)
                 {
                     this.Finish();
+                    return;
                 }
             }
 
@@ -426,6 +427,11 @@ namespace Bravodex.Activities
         private void MBLE_DeviceFound(object sender, BravodexDeviceInfo e)
         {
             // Start ping timer
+            if (m_BleTimer != null)
+            {
+                m_BleTimer.Stop();
+                m_BleTimer.Dispose();
+            }
             m_BleTimer = new System.Timers.Timer();
             m_BleTimer.Interval = 1500;
             m_BleTimer.Elapsed += M_BleTimer_Elapsed;

@@ -186,6 +186,9 @@ namespace Bravodex.Views
                 case 2:
                     paintBack = new Paint(highlight ? paintBackYellow : paintBackYellowSoft);
                     break;
+                case 3:
+                    paintBack = new Paint(highlight ? paintBackLtGrey : paintBackLtGreySoft);
+                    break;
                 default:
                     paintBack = new Paint(paintBackGrey);
                     break;
@@ -270,6 +273,9 @@ namespace Bravodex.Views
                 case 2:
                     backColourTo = highlight ? paintBackYellow.Color.ToArgb() : paintBackYellowSoft.Color.ToArgb();
                     break;
+                case 3:
+                    backColourTo = highlight ? paintBackLtGrey.Color.ToArgb() : paintBackLtGreySoft.Color.ToArgb();
+                    break;
                 default:
                     backColourTo = paintBackGrey.Color.ToArgb();
                     break;
@@ -294,6 +300,9 @@ namespace Bravodex.Views
                     break;
                 case 2:
                     backColourFrom = highlight ? paintBackYellow.Color.ToArgb() : paintBackYellowSoft.Color.ToArgb();
+                    break;
+                case 3:
+                    backColourFrom = highlight ? paintBackLtGrey.Color.ToArgb() : paintBackLtGreySoft.Color.ToArgb();
                     break;
                 default:
                     backColourFrom = paintBackGrey.Color.ToArgb();

@@ -177,22 +177,22 @@ namespace Bravodex.Tests.Accounts
             string invalid = Str(phone, Resource.String.reg_InvalidEmail);
 
             Fill(phone, "Zoe", "zoe@nomx.test", "pass1");
-            Do(phone, "tap buttonLoginRight");
+            Answer(phone, "tap buttonLoginRight");
             Assert.Equal(invalid, Shown.Message);
             Do(phone, "dialog neutral");
             Fill(phone, "Zoe", "", "pass1");
-            Do(phone, "tap buttonLoginRight");
+            Answer(phone, "tap buttonLoginRight");
             Assert.Equal(invalid, Shown.Message);
             Do(phone, "dialog neutral");
             Fill(phone, "Zoe", "zoe@example.test", "");
-            Do(phone, "tap buttonLoginRight");
+            Answer(phone, "tap buttonLoginRight");
             Assert.Equal(Str(phone, Resource.String.login_PasswordTooShort), Shown.Message);
             Do(phone, "dialog neutral");
 
             // logging in and resetting check the domain too
             Do(phone, "tap buttonLogin1");
             Fill(phone, null, "zoe@nomx.test", "pass1");
-            Do(phone, "tap buttonLoginRight");
+            Answer(phone, "tap buttonLoginRight");
             Assert.Equal((Str(phone, Resource.String.login_LoginFailed), invalid), (Shown.Title, Shown.Message));
             Do(phone, "dialog neutral");
             Do(phone, "tap buttonLogin2");

@@ -154,7 +154,7 @@ namespace Bravodex.Activities
                     IPAddress.Parse("208.67.222.123"),
             };
 
-            string dnsSetting = Environment.GetEnvironmentVariable("BRAVODEX_DNS"); // host:port of a local name server, in place of the public ones
+            string dnsSetting = Environment.GetEnvironmentVariable("BRAVODEX_DNS"); // ip:port of a local name server, in place of the public ones
             DnsLookupClient = new LookupClient(new LookupClientOptions(dnsSetting != null ? new[] { IPEndPoint.Parse(dnsSetting) } : dnsServers.Select(a => new IPEndPoint(a, 53)).ToArray())
             {
                 AutoResolveNameServers = false,
@@ -354,7 +354,7 @@ namespace Bravodex.Activities
             base.OnPause();
         }
 
-        private void M_B_Right_Click(object sender, EventArgs e)
+        private async void M_B_Right_Click(object sender, EventArgs e)
         {
             if (_mode == 300) // State when user presses button to allow editing of User account
             {
@@ -372,7 +372,7 @@ namespace Bravodex.Activities
             bool em2 = true;
             try
             {
-                if (DnsLookupClient.Query(m_ET_EMail.Text.Substring(m_ET_EMail.Text.LastIndexOf('@') + 1), QueryType.MX, QueryClass.IN).Answers.MxRecords().Count() <= 0) em2 = false;
+                if ((await DnsLookupClient.QueryAsync(m_ET_EMail.Text.Substring(m_ET_EMail.Text.LastIndexOf('@') + 1), QueryType.MX, QueryClass.IN)).Answers.MxRecords().Count() <= 0) em2 = false;
             }
             catch (Exception) { }
 

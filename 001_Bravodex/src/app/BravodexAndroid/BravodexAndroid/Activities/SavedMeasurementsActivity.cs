@@ -29,6 +29,7 @@ namespace Bravodex.Activities
         ImageButton ibShare, ibPrint, ibDelete;
         bool FlagReady, FlagSaveNeeded;
         SavedMeasurement _sm = null;
+        static Thread exportThread;
         List<string> ShareOptions;
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -243,8 +244,10 @@ namespace Bravodex.Activities
 
         private void PrepareData()
         {
+            Thread pendingExport = exportThread;
             new Thread(new ThreadStart(() =>
             {
+                pendingExport?.Join();
                 List<SavedMeasurement> data = SavedMeasurement.Import();
                 smAdapter = new SavedMeasurementsAdapter(data, Android.App.Application.Context);
                 smAdapter.OnSelectionChanged += SelectionChanged;
@@ -262,11 +265,12 @@ namespace Bravodex.Activities
         {
             if (FlagSaveNeeded)
             {
-                new Thread(new ThreadStart(() =>
+                exportThread = new Thread(new ThreadStart(() =>
                 {
                     SavedMeasurement.Export(smAdapter.GetData());
                     FlagSaveNeeded = false;
-                })).Start();
+                }));
+                exportThread.Start();
             }
         }
 

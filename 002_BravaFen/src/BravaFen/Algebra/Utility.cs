@@ -105,7 +105,11 @@ namespace BravaFen
 				return new double[] { 1, 0, 0, 0 };
 			else if (k_cos_theta < -.999999)
 			{
-				return new double[] { 0, 0, 0, 1 };
+				double[] ortho = SubtractVectors(new double[] { 0, 0, 1 }, ScaleVector(u, u[2]));
+				if (Norm(ortho) < .1)
+					ortho = Cross(u, new double[] { 1, 0, 0 });
+				ortho = Normalize(ortho);
+				return new double[] { 0, ortho[0], ortho[1], ortho[2] };
 			}
 			double[] rotation_axis = Cross(u, v);
 			double[] q = new double[4];
@@ -554,7 +558,8 @@ namespace BravaFen
 				double[] n = Normalize(axis);
 				e[0] = angle;
 				e[1] = Math.Asin(n[0]);
-				e[2] = -Math.Asin(n[1] / Math.Sqrt(1 - Math.Pow(n[0], 2)));
+				double c = Math.Sqrt(1 - Math.Pow(n[0], 2));
+				e[2] = c > 0 ? -Math.Asin(n[1] / c) : 0;
 				if (n[2] >= 0)
 				{
 					if (e[2] > 0)

@@ -985,7 +985,7 @@ namespace BravaFen
 					}
 					if(RotationMath.Norm(_entries[i].MagCalibration.LinearAccel) > _engine.options.CrashImpactHighThreshold && i >= crashCheckStart)
 					{
-						if(_warning_crashImpact == null || _warning_crashImpact.LevelDetail < 3)
+						if(_warning_crashImpact == null || _warning_crashImpact.LevelDetail < 8)
 						{
 							_warning_crashImpact = new BravodexWarning() { WarningType = BravodexWarning.BravodexWarningType.CrashImpact, LevelDetail = 8, Level = BravodexWarning.WarningLevel.Error, Timestamp = _entries[i].Timestamp };
 						}
@@ -1010,7 +1010,7 @@ namespace BravaFen
 					}
 					if(RotationMath.Norm(_entries[i].MagCalibration.LinearAccel) > _engine.options.CrashImpactHighThreshold && i >= crashCheckStart)
 					{
-						if(_warning_crashImpact == null || _warning_crashImpact.LevelDetail < 3)
+						if(_warning_crashImpact == null || _warning_crashImpact.LevelDetail < 8)
 						{
 							_warning_crashImpact = new BravodexWarning() { WarningType = BravodexWarning.BravodexWarningType.CrashImpact, LevelDetail = 8, Level = BravodexWarning.WarningLevel.Error, Timestamp = _entries[i].Timestamp };
 						}

@@ -177,6 +177,7 @@ namespace BravaFen
 
             DistanceForErrorPercentage = 0;
             DistanceToDate = 0;
+            TotalTime = 0;
             double[] prevXYZ = new double[3];
 
             for (int i = 0; i < this.InternalPoints.Count; i++)
@@ -553,7 +554,10 @@ namespace BravaFen
         {
             lock (Tools)
             {
-                Tools.Remove(tool);
+                if (Tools.Remove(tool))
+                {
+                    tool.ResetIgnoredFlags(this);
+                }
             }
             this.CalculatePoints();
         }

@@ -95,8 +95,8 @@ namespace BravaFen
             all.Sort((x, y) => x.Timestamp.CompareTo(y.Timestamp));
             List<BravodexPoint> inside = new List<BravodexPoint>();
             List<BravodexPoint> after = new List<BravodexPoint>();
-            double startTime = EndPoints.Item1.Timestamp;
-            double endTime = EndPoints.Item2.Timestamp;
+            double startTime = Math.Min(EndPoints.Item1.Timestamp, EndPoints.Item2.Timestamp);
+            double endTime = Math.Max(EndPoints.Item1.Timestamp, EndPoints.Item2.Timestamp);
             foreach (BravodexPoint point in all)
             {
                 if (point.Timestamp >= startTime && point.Timestamp <= endTime)

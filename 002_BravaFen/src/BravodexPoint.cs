@@ -265,6 +265,7 @@ namespace BravaFen
         internal BravodexPoint(BravodexPoint xyz)
         {
             this.XYZ = new double[3] { xyz.XYZ[0], xyz.XYZ[1], xyz.XYZ[2] };
+            this.Quat = xyz.Quat;
             this.BravodexPointType = xyz.BravodexPointType;
             this.ID = xyz.ID;
             this.Tag = xyz.Tag;

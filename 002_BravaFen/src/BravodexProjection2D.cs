@@ -47,6 +47,7 @@ namespace BravaFen
         private double elevationRad = 0.5235987755982988;
         private double relativeElevationRad;
         private double[] projectionPoint3D = new double[3];
+        private readonly object pointsLock = new object();
 
         public List<BravodexPoint> Points2D { get => points2Ds; set => points2Ds = value; }
         public double OrbitRad => orbitRad + relativeOrbitRad;
@@ -88,6 +89,7 @@ namespace BravaFen
                 if (projectionMode != value)
                 {
                     projectionMode = value;
+                    this.Refresh();
                 }
             }
         }
@@ -163,27 +165,31 @@ namespace BravaFen
                 }
             }
 
-            this.Scale = (float)(newScale * 3.6);
+            if (newScale > 0)
+                this.Scale = (float)(newScale * 3.6);
         }
 
         public void UpdatePoints3D(BravodexResult result)
         {
             List<BravodexPoint> aPoints3D = this.points3Ds;
-            points3Ds.Clear();
-
-            foreach (BravodexPoint BravodexPoint in result.Points)
-                aPoints3D.Add(BravodexPoint);
-
-            foreach (BravodexPoint BravodexPoint in result.IgnorePoints)
-                aPoints3D.Add(BravodexPoint);
-
-            if (result.ProjectionModeSetting == ProjectionModeEnum.Free3D)
+            lock (pointsLock)
             {
-                foreach (BravodexPoint BravodexPoint in result.Points2D)
-                    this.points3Ds.Add(BravodexPoint);
+                points3Ds.Clear();
 
-                foreach (BravodexPoint BravodexPoint in result.IgnorePoints2D)
-                    this.points3Ds.Add(BravodexPoint);
+                foreach (BravodexPoint BravodexPoint in result.Points)
+                    aPoints3D.Add(BravodexPoint);
+
+                foreach (BravodexPoint BravodexPoint in result.IgnorePoints)
+                    aPoints3D.Add(BravodexPoint);
+
+                if (result.ProjectionModeSetting == ProjectionModeEnum.Free3D)
+                {
+                    foreach (BravodexPoint BravodexPoint in result.Points2D)
+                        this.points3Ds.Add(BravodexPoint);
+
+                    foreach (BravodexPoint BravodexPoint in result.IgnorePoints2D)
+                        this.points3Ds.Add(BravodexPoint);
+                }
             }
 
             if (points3Ds.Count > 0)
@@ -201,7 +207,10 @@ namespace BravaFen
         public void ClearData()
         {
             List<BravodexPoint> clear = points3Ds;
-            clear.Clear();
+            lock (pointsLock)
+            {
+                clear.Clear();
+            }
             Points2D.Clear();
             projectionPoint3D = new double[3];
             updatedPoints2D?.Invoke(this, Points2D);
@@ -389,17 +398,20 @@ namespace BravaFen
         {
             List<BravodexPoint> points = null;
 
-            switch (projectionMode)
+            lock (pointsLock)
             {
-                case ProjectionModeEnum.PlanView:
-                    points = ClonePoints(points3Ds);
-                    break;
-                case ProjectionModeEnum.BestFitPlane:
-                    points = AlignToBestFit(points3Ds);
-                    break;
-                case ProjectionModeEnum.Free3D:
-                    points = TransformTo3D();
-                    break;
+                switch (projectionMode)
+                {
+                    case ProjectionModeEnum.PlanView:
+                        points = ClonePoints(points3Ds);
+                        break;
+                    case ProjectionModeEnum.BestFitPlane:
+                        points = AlignToBestFit(points3Ds);
+                        break;
+                    case ProjectionModeEnum.Free3D:
+                        points = TransformTo3D();
+                        break;
+                }
             }
 
             if (points == null)

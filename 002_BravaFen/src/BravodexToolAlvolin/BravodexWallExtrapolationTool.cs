@@ -175,6 +175,8 @@ namespace BravaFen
                         CorrectWallChain(lines, result);
                         break;
                     case 2:
+                        lines[0].LinkNeighbours(lines.Last(), lines[1]);
+                        lines.Last().LinkNeighbours(lines[lines.Count - 2], lines[0]);
                         break;
                 }
 
@@ -572,6 +574,7 @@ namespace BravaFen
                 extraLocalLine.Points.Add(pt1);
                 extraLocalLine.Points.Add(pt2);
                 extraLocalLine.Directions.Add(dir);
+                extraLocalLine.UpdateHeading();
 
                 return extraLocalLine;
             }

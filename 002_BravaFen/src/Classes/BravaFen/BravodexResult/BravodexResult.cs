@@ -200,11 +200,11 @@ namespace BravaFen
             this.ChordLength = RotationMath.Norm(RotationMath.SubtractVectors(ArcFinishPointCalc, ArcStartPointCalc));
 
             double SectorArea = this.Area * ArcAngle / 360;
-            this.SegmentArea = SectorArea - 0.5 * ChordLength * (double)BranchDistance * System.Math.Cos(ArcAngle * System.Math.PI / 180);
+            this.SegmentArea = SectorArea - 0.5 * ChordLength * (double)BranchDistance * System.Math.Cos(ArcAngle * System.Math.PI / 360);
 
             double SagittaTemp = Radius * Radius - ChordLength * ChordLength / 4.0f;
             if (SagittaTemp > 0)
-                Sagitta = Radius - System.Math.Sqrt(SagittaTemp);
+                Sagitta = Radius + (ArcAngle > 180 ? 1 : -1) * System.Math.Sqrt(SagittaTemp);
             else
                 Sagitta = Radius;
         }
@@ -689,7 +689,7 @@ namespace BravaFen
             double[] XWF = RotationMath.Normalize(RotationMath.RotateVector(WF, vioOrientation, false));
             double[] PWF = RotationMath.Normalize(RotationMath.RotateVector(WF, phonePose, false));
 
-            return Math.Acos(RotationMath.DotProduct(XWF, PWF)) * 180 / Math.PI;
+            return Math.Acos(Math.Max(-1.0, Math.Min(1.0, RotationMath.DotProduct(XWF, PWF)))) * 180 / Math.PI;
         }
 
         /*
@@ -702,7 +702,7 @@ namespace BravaFen
             double[] XWF = RotationMath.Normalize(RotationMath.RotateVector(WF, vioOrientation, false));
             double[] PWF = RotationMath.Normalize(RotationMath.RotateVector(WF, phonePose, false));
 
-            return Math.Acos(RotationMath.DotProduct(XWF, PWF)) * 180 / Math.PI;
+            return Math.Acos(Math.Max(-1.0, Math.Min(1.0, RotationMath.DotProduct(XWF, PWF)))) * 180 / Math.PI;
         }
         /*
         Calculates the angle between the vertical axis and the accelerometer vector

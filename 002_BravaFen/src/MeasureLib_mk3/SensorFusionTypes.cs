@@ -237,7 +237,7 @@ namespace BravaFen
 			for (int i = 0; i < 3; i++)
 				values[i] = weightFrom * from.RawInput[i] + weightTo * to.RawInput[i];
 			MotionState result = new MotionState();
-			result.SetInput(values, false, false);
+			result.SetInput(values, !from.IsMoving && !to.IsMoving, false);
 			result.Timestamp = time;
 			return result;
 		}

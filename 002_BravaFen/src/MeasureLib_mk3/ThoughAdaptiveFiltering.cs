@@ -142,6 +142,15 @@ namespace BravaFen
 			Depth = model.Depth;
 			accelStaticThresh = model.accelStaticThresh;
 			gyroStaticThresh = model.gyroStaticThresh;
+			accelNearStaticThresh = model.accelNearStaticThresh;
+			gyroNearStaticThresh = model.gyroNearStaticThresh;
+			gyroDtTolerance = model.gyroDtTolerance;
+			accelDtTolerance = model.accelDtTolerance;
+			SampleFreq_Gyro = model.SampleFreq_Gyro;
+			SampleFreq_Accel = model.SampleFreq_Accel;
+			UseGyroCal = model.UseGyroCal;
+			IsCalibrated = model.IsCalibrated;
+			UseStick = model.UseStick;
 			{
 				int i;
 				for (i = 0; i < 4; i++) ImuBFCorrectQ[i] = model.ImuBFCorrectQ[i];

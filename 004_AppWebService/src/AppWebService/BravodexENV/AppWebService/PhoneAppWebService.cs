@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.IO;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Text;
 using System.Security.Principal;
@@ -20,6 +21,13 @@ namespace PhoneAppWebService
         private string PRODUCTIONWEBSERVICEURL = Environment.GetEnvironmentVariable("BRAVODEX_WS_URL") ?? "https://app2.bravodex.net/";
 
         #region private
+
+        private static string Esc(string value)
+        {
+            if (value == null) { return string.Empty; }
+            string quoted = JsonConvert.ToString(value);
+            return quoted.Substring(1, quoted.Length - 2);
+        }
 
         private JObject Post(string action, string jsonObject)
         {
@@ -155,18 +163,18 @@ namespace PhoneAppWebService
 
         public JObject RegisterUser(string email, string name, string address, string mobile, string country, string language, string password, string platform)
         {
-            string myJson = string.Format("{{\"email\":\"{0}\",\"name\":\"{1}\",\"address\":\"{2}\",\"mobile\":\"{3}\",\"country\":\"{4}\",\"language\":\"{5}\",\"password\":\"{6}\",\"platform\":\"{7}\"}}", email, name, address, mobile, country, language, password, platform);
+            string myJson = string.Format("{{\"email\":\"{0}\",\"name\":\"{1}\",\"address\":\"{2}\",\"mobile\":\"{3}\",\"country\":\"{4}\",\"language\":\"{5}\",\"password\":\"{6}\",\"platform\":\"{7}\"}}", Esc(email), Esc(name), Esc(address), Esc(mobile), Esc(country), Esc(language), Esc(password), Esc(platform));
             JObject result = Post("app/register_user", myJson);
             return result;
         }
         public JObject ResetPassword(string email)
         {
-            string myJson = string.Format("{{\"email\":\"{0}\"}}", email);
+            string myJson = string.Format("{{\"email\":\"{0}\"}}", Esc(email));
             return Post("app/reset_user_password", myJson);
         }
         public JObject LoginUser(string email, string password)
         {
-            string myJson = string.Format("{{\"email\":\"{0}\",\"password\":\"{1}\"}}", email, password);
+            string myJson = string.Format("{{\"email\":\"{0}\",\"password\":\"{1}\"}}", Esc(email), Esc(password));
             JObject result = Post("app/login_user", myJson);
 
 
@@ -191,41 +199,41 @@ namespace PhoneAppWebService
         }
         public JObject RegisterModuleForUser(int userId, string serialNo, string password, string moduleName)
         {
-            string myJson = string.Format("{{\"user_id\":{0},\"serial_no\":\"{1}\",\"password\":\"{2}\",\"module_name\":\"{3}\"}}", userId, serialNo, password, moduleName);
+            string myJson = string.Format("{{\"user_id\":{0},\"serial_no\":\"{1}\",\"password\":\"{2}\",\"module_name\":\"{3}\"}}", userId, Esc(serialNo), Esc(password), Esc(moduleName));
             var res = Post("app/register_module_for_user", myJson);
             return res;
         }
         public JObject ResendVerification(string email)
         {
-            string myJson = string.Format("{{\"email\":\"{0}\"}}", email);
+            string myJson = string.Format("{{\"email\":\"{0}\"}}", Esc(email));
             return Post("app/resend_verification", myJson);
         }
         public JObject DeRegisterModuleForUser(int userId, string serialNo)
         {
-            string myJson = string.Format("{{\"user_id\":{0},\"serial_no\":\"{1}\"}}", userId, serialNo);
+            string myJson = string.Format("{{\"user_id\":{0},\"serial_no\":\"{1}\"}}", userId, Esc(serialNo));
             return Post("app/de_register_module_for_user", myJson);
         }
 
         public JObject AuthenticateModule(string serialNo, string password, int userId)
         {
-            string myJson = string.Format("{{\"password\":\"{0}\",\"serial_no\":\"{1}\",\"user_id\":{2}}}", password, serialNo, userId);
+            string myJson = string.Format("{{\"password\":\"{0}\",\"serial_no\":\"{1}\",\"user_id\":{2}}}", Esc(password), Esc(serialNo), userId);
             return Post("app/use_module", myJson);
         }
         public JObject ResetModulePassword(int userId, string serialNo, string password)
         {
-            string myJson = string.Format("{{\"password\":\"{0}\",\"user_id\":{1},\"serial_no\":\"{2}\"}}", password, userId, serialNo);
+            string myJson = string.Format("{{\"password\":\"{0}\",\"user_id\":{1},\"serial_no\":\"{2}\"}}", Esc(password), userId, Esc(serialNo));
             return Post("app/change_module_password", myJson);
         }
 
         public JObject UpdateUserDetail(int userId, string email, string password, string country, string language, string name)
         {
-            string myJson = string.Format("{{\"password\":\"{0}\",\"user_id\":{1},\"email\":\"{2}\",\"country\":\"{3}\",\"language\":\"{4}\",\"name\":\"{5}\"}}", password, userId, email, country, language, name);
+            string myJson = string.Format("{{\"password\":\"{0}\",\"user_id\":{1},\"email\":\"{2}\",\"country\":\"{3}\",\"language\":\"{4}\",\"name\":\"{5}\"}}", Esc(password), userId, Esc(email), Esc(country), Esc(language), Esc(name));
             return Post("app/update_user_detail", myJson);
         }
 
         public JObject GetCalibrationForModule(string serialNo, string macAddress, int userId)
         {
-            string myJson = string.Format("{{\"serial_no\":\"{0}\",\"mac_address\":\"{1}\",\"user_id\":{2}}}", serialNo, macAddress, userId);
+            string myJson = string.Format("{{\"serial_no\":\"{0}\",\"mac_address\":\"{1}\",\"user_id\":{2}}}", Esc(serialNo), Esc(macAddress), userId);
             return Post("app/return_the_calibration", myJson);
         }
 

@@ -1683,8 +1683,9 @@ namespace Bravodex.Activities
             }
             if (permissions.Count == 0)
                 return true;
-            else
+            else if (!PermissionsRequested)
             {
+                PermissionsRequested = true;
                 if (ShouldShowRequestPermissionRationale(Android.Manifest.Permission.AccessFineLocation) ||
                 ShouldShowRequestPermissionRationale(Android.Manifest.Permission.BluetoothAdmin) ||
                 ShouldShowRequestPermissionRationale(Android.Manifest.Permission.Internet))
@@ -1709,6 +1710,7 @@ namespace Bravodex.Activities
         }
 
         private const int ReqPermId = 0;
+        private bool PermissionsRequested = false;
 
         private View _animatorView;
         private ViewStates _animatorVisibility;

@@ -87,7 +87,7 @@ namespace BravaFen.Utils {
 
         internal static void SetLevelsFromDetail(this List<BravodexWarning> warnings) {
             foreach (var warn in warnings) {
-                if (warn.LevelDetail > 8)
+                if (warn.LevelDetail >= 8)
                     warn.Level = BravodexWarning.WarningLevel.Error;
                 else if (warn.LevelDetail > 0)
                     warn.Level = BravodexWarning.WarningLevel.Warning;

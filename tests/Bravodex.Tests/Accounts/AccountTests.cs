@@ -151,6 +151,15 @@ namespace Bravodex.Tests.Accounts
             Do(phone, "type editTextLoginName Ben B");
             Assert.NotNull(Answer(phone, "tap buttonLoginRight"));
             Assert.Equal("Ben B", (string)f.Client().LoginUser("ben@example.test", "new-pass")["result"]["user"]["name"]);
+
+            // saved, the form asks to log in again; then a name with quotes goes as it is typed
+            Do(phone, "dialog neutral");
+            Fill(phone, null, "ben@example.test", "new-pass");
+            Answer(phone, "tap buttonLoginRight");
+            Run(phone, "back", "tap id_cv_MA", "tap buttonLoginRight");
+            Do(phone, "type editTextLoginName Ben \"the builder\"");
+            Assert.NotNull(Answer(phone, "tap buttonLoginRight"));
+            Assert.Equal("Ben \"the builder\"", (string)f.Client().LoginUser("ben@example.test", "new-pass")["result"]["user"]["name"]);
         }
 
         [Fact]

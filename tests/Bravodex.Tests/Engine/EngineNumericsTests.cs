@@ -74,23 +74,31 @@ namespace Bravodex.Tests.Engine
         [Fact]
         public void CircleResult_FitsTheCircleThroughTheStartPoint()
         {
-            // circle of centre (2, 1) through the start point (the origin)
+            // circle of centre (2, 1) through the start point (the origin); arcs of 2.5 rad and of 3.5 rad (over half a turn)
             double radius = System.Math.Sqrt(5);
             double start = System.Math.Atan2(-1, -2);
-            double[][] arc = new double[6][];
-            for (int i = 0; i < arc.Length; i++)
+            foreach (int count in new[] { 6, 8 })
             {
-                double a = start + i * 0.5;
-                arc[i] = P(2 + radius * System.Math.Cos(a), 1 + radius * System.Math.Sin(a));
+                double[][] arc = new double[count][];
+                for (int i = 0; i < arc.Length; i++)
+                {
+                    double a = start + i * 0.5;
+                    arc[i] = P(2 + radius * System.Math.Cos(a), 1 + radius * System.Math.Sin(a));
+                }
+                BravodexResult r = MakeResult(arc);
+
+                BravodexCircleResult circle = (BravodexCircleResult)r.GetBravodexSpecificResult(BravodexSpecificResultTypesEnum.Circle);
+
+                Assert.Equal(2, circle.CentreX, 5);
+                Assert.Equal(1, circle.CentreY, 5);
+                Assert.Equal(radius, circle.Radius, 5);
+                Assert.True(circle.Confidence > 99.9, "confidence " + circle.Confidence);
+                // the arc from the first point to the last: the segment it cuts off and its height over the chord
+                double sweep = (count - 1) * 0.5;
+                Assert.Equal(sweep * 180 / System.Math.PI, circle.ArcAngle, 3);
+                Assert.Equal(radius * radius / 2 * (sweep - System.Math.Sin(sweep)), circle.SegmentArea, 3);
+                Assert.Equal(radius * (1 - System.Math.Cos(sweep / 2)), circle.Sagitta, 3);
             }
-            BravodexResult r = MakeResult(arc);
-
-            BravodexCircleResult circle = (BravodexCircleResult)r.GetBravodexSpecificResult(BravodexSpecificResultTypesEnum.Circle);
-
-            Assert.Equal(2, circle.CentreX, 5);
-            Assert.Equal(1, circle.CentreY, 5);
-            Assert.Equal(radius, circle.Radius, 5);
-            Assert.True(circle.Confidence > 99.9, "confidence " + circle.Confidence);
         }
 
         [Fact]

@@ -19,7 +19,10 @@ namespace Bravodex.Tests.Engine
             var session = new Samples.Session(Samples.Options(BravodexModes.Polygon));
             session.Feed(new Samples.Recording().Still(3).Move(1, 0, 0, 2).Still(3).Move(0, 1, 0, 2).Still(3).Move(-1, -1, 0, 2).Still(3));
             BravodexResult result = session.Result;
+            double time = result.TotalTime;
             result.AddTool(new BravodexSquareUpTool(7));
+            // adding a tool works the points out again: the time on the move stays as measured
+            Assert.Equal(time, result.TotalTime);
 
             BravodexResult back = BravodexResult.Import(result.Export("user-1"), "user-1");
 

@@ -78,6 +78,16 @@ namespace Bravodex.Tests.Engine
         }
 
         [Fact]
+        public void AHardKnockWhileMovingIsAnError()
+        {
+            // a move that ends in a jolt: 0.5 m in 0.3 s, up to 35 m/s², over CrashImpactHighThreshold as well as the low one
+            var session = new Samples.Session(Samples.Options(BravodexModes.Polygon));
+            session.Feed(new Samples.Recording().Still(3).Move(1, 0, 0, 2).Move(0.5, 0, 0, 0.3).Still(3));
+            BravodexWarning knock = Assert.Single(session.Result.Warnings, w => w.WarningType == BravodexWarning.BravodexWarningType.CrashImpact);
+            Assert.Equal((BravodexWarning.WarningLevel.Error, 8), (knock.Level, knock.LevelDetail));
+        }
+
+        [Fact]
         public void APathBackToItsStartGetsTheCloseTipInTheDrawingModesOnly()
         {
             // the modes as the app hands them to the engine: the drawing screen's three, and the line distance

@@ -151,6 +151,15 @@ namespace Bravodex.Tests.Accounts
             Do(phone, "type editTextLoginName Ben B");
             Assert.NotNull(Answer(phone, "tap buttonLoginRight"));
             Assert.Equal("Ben B", (string)f.Client().LoginUser("ben@example.test", "new-pass")["result"]["user"]["name"]);
+
+            // saved, the form asks to log in again; then a name with quotes goes as it is typed
+            Do(phone, "dialog neutral");
+            Fill(phone, null, "ben@example.test", "new-pass");
+            Answer(phone, "tap buttonLoginRight");
+            Run(phone, "back", "tap id_cv_MA", "tap buttonLoginRight");
+            Do(phone, "type editTextLoginName Ben \"the builder\"");
+            Assert.NotNull(Answer(phone, "tap buttonLoginRight"));
+            Assert.Equal("Ben \"the builder\"", (string)f.Client().LoginUser("ben@example.test", "new-pass")["result"]["user"]["name"]);
         }
 
         [Fact]
@@ -177,22 +186,22 @@ namespace Bravodex.Tests.Accounts
             string invalid = Str(phone, Resource.String.reg_InvalidEmail);
 
             Fill(phone, "Zoe", "zoe@nomx.test", "pass1");
-            Do(phone, "tap buttonLoginRight");
+            Answer(phone, "tap buttonLoginRight");
             Assert.Equal(invalid, Shown.Message);
             Do(phone, "dialog neutral");
             Fill(phone, "Zoe", "", "pass1");
-            Do(phone, "tap buttonLoginRight");
+            Answer(phone, "tap buttonLoginRight");
             Assert.Equal(invalid, Shown.Message);
             Do(phone, "dialog neutral");
             Fill(phone, "Zoe", "zoe@example.test", "");
-            Do(phone, "tap buttonLoginRight");
+            Answer(phone, "tap buttonLoginRight");
             Assert.Equal(Str(phone, Resource.String.login_PasswordTooShort), Shown.Message);
             Do(phone, "dialog neutral");
 
             // logging in and resetting check the domain too
             Do(phone, "tap buttonLogin1");
             Fill(phone, null, "zoe@nomx.test", "pass1");
-            Do(phone, "tap buttonLoginRight");
+            Answer(phone, "tap buttonLoginRight");
             Assert.Equal((Str(phone, Resource.String.login_LoginFailed), invalid), (Shown.Title, Shown.Message));
             Do(phone, "dialog neutral");
             Do(phone, "tap buttonLogin2");

@@ -1,4 +1,4 @@
-// Job tests J3 (account) and J22 (subscription): the app from its start on the phone stand-in host (stubs/AndroidHost)
+// Job tests of the account and the subscription: the app from its start on the phone stand-in host (stubs/AndroidHost)
 // against the web service stand-in (stubs/WebService) started here; e-mail domains are checked against the local
 // dnsmasq (BRAVODEX_DNS, stubs/WebService/dnsmasq.conf: MX for example.test, none for other .test names).
 using System;

@@ -1,4 +1,4 @@
-// Job tests of issue 10, the drawing screen (ActivityDrawMeasurement with ViewModelDrawMeasurement): each from the app's
+// Job tests of the drawing screen (ActivityDrawMeasurement with ViewModelDrawMeasurement): each from the app's
 // start, a Bravodex module streaming a recording of corners (still, move, still...), the screen driven through the host.
 using System.Reflection;
 using Android.App;

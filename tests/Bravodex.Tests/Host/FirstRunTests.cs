@@ -1,4 +1,4 @@
-// Job test J1 (start): the phone stand-in host (stubs/AndroidHost) starts the app's launcher activity; a first-time user
+// Job test of the start: the phone stand-in host (stubs/AndroidHost) starts the app's launcher activity; a first-time user
 // is led through onboarding, the chosen units are kept over a restart, and a phone that can't measure is told so.
 using System;
 using System.IO;

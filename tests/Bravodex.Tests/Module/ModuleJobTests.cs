@@ -1,4 +1,4 @@
-// Job tests (issue 9), from the app's start with the local web service: the Bravodex ONE paired and verified, my
+// Job tests, from the app's start with the local web service: the Bravodex ONE paired and verified, my
 // modules, module detail, a single value measured from the module's stream, a module the server blocks.
 using System;
 using System.Globalization;

@@ -1,5 +1,5 @@
 // (namespace PhoneMeasuring, not Phone: a namespace Bravodex.Tests.Phone would hide the host's Phone type from every test namespace)
-// Job tests (issue 7): the phone's own sensors as the measuring tool, on the phone stand-in host (stubs/AndroidHost).
+// Job tests: the phone's own sensors as the measuring tool, on the phone stand-in host (stubs/AndroidHost).
 // The sensors replay a recording (BRAVODEX_PHONE_DATA, switched with the host command "motion FILE"): the shipped ones
 // under stubs/AndroidHost/recordings, or one made here in the engine tests' shape (Engine/Samples.cs).
 using System.Globalization;

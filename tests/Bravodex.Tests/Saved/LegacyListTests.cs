@@ -1,4 +1,4 @@
-// Job tests (issue 11) through the phone stand-in host, from the app's start: the legacy list of saved measurements
+// Job tests through the phone stand-in host, from the app's start: the legacy list of saved measurements
 // (SavedMeasurements.dat, as app versions before 5.3 wrote it) under settings: share, edit a title, delete, erase all,
 // the date-in-e-mail switch; and its printing through the phone's PDF printer (BravodexPrintAdapter).
 using System;

@@ -1,4 +1,4 @@
-// Job tests (issue 11) on the phone host, from the app's start: saves of the single-value and drawing screens reach the
+// Job tests on the phone host, from the app's start: saves of the single-value and drawing screens reach the
 // SQLite list (ActivitySavedMeasurements, SMFAdapter, sqlite-net), which filters, reverses, renames, deletes and
 // restores, shares, opens, and transfers them to the Bravodex 2020 app.
 using System;

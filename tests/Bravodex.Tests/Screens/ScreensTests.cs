@@ -1,4 +1,4 @@
-// Job tests J18-J21, J23 and the main menu's dialogs: a returning user (first run marked done, as in FirstRunTests)
+// Job tests of the settings' other screens and the main menu's dialogs: a returning user (first run marked done, as in FirstRunTests)
 // opens achievements, tell a friend, about and support from Settings; the main menu asks what's new, tells of an
 // achievement reached and asks how the user likes the app; a new user choosing a Bravodex ONE is offered Bravodex Pro.
 using System;

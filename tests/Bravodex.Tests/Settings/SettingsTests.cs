@@ -1,4 +1,4 @@
-// Job tests (issue 12, first half): settings, measuring units, measuring tips, tutorials and the in-screen guide, on the
+// Job tests: settings, measuring units, measuring tips, tutorials and the in-screen guide, on the
 // phone stand-in host (stubs/AndroidHost), each from the app's start past the first run (marked done as in FirstRunTests).
 using System.Reflection;
 using Android.App;

@@ -1,4 +1,4 @@
-// Job tests (issue 12): a tutorial from the settings' tutorial menu (videos, the red/green man, "your turn", a measurement
+// Job tests: a tutorial from the settings' tutorial menu (videos, the red/green man, "your turn", a measurement
 // in tutorial mode) and the quick in-screen guide of a mode's screen, on the phone stand-in host (stubs/AndroidHost).
 using AndroidHost;
 using BravaFen;

@@ -58,10 +58,10 @@ namespace BravaFen
             get { return orbitRad * 180 / Math.PI; }
             set
             {
-                double ortini = value * Math.PI / 180;
-                if (orbitRad != ortini)
+                double orbitUpdate = value * Math.PI / 180;
+                if (orbitRad != orbitUpdate)
                 {
-                    this.orbitRad = ortini;
+                    this.orbitRad = orbitUpdate;
                     this.Refresh();
                 }
             }

@@ -32,7 +32,7 @@ namespace BravaFen
         // indicates that the samples are being processed again after a restart
         private bool _Reprocessing;
 
-        private BravodexWarning _LastGyroRateWarninigs = null;
+        private BravodexWarning _LastGyroRateWarning = null;
 
         double _RotateGyroMaxWarningThreshold;
 
@@ -97,7 +97,7 @@ namespace BravaFen
 
             _DetectionPaused = false;
             _Reprocessing = false;
-            _LastGyroRateWarninigs = null;
+            _LastGyroRateWarning = null;
 
             _noCorrectionYet = true;
             _CurStationNear = 0;
@@ -136,9 +136,9 @@ namespace BravaFen
 
         public BravodexWarning GetPendingWarning(bool pop=true)
         {
-            var tempwarnings = _LastGyroRateWarninigs;
+            var tempwarnings = _LastGyroRateWarning;
             if(pop)
-                _LastGyroRateWarninigs = null;
+                _LastGyroRateWarning = null;
             return tempwarnings;
         }
 
@@ -384,9 +384,9 @@ namespace BravaFen
             _Stances.Add(newStance);
             _noCorrectionYet = false;
 
-            if (_LastGyroRateWarninigs != null)
+            if (_LastGyroRateWarning != null)
             {
-                _LastGyroRateWarninigs = null;
+                _LastGyroRateWarning = null;
                 for (int i = end; i < _Detailed.Count; i++)
                     CheckRotationRate(_Detailed[i].Bias, _RotateGyroMaxWarningThreshold, _LowerGyroBoundaryStatDet, _RotateGyroMinWarningThreshold, _Detailed[i].Timestamp);
             }
@@ -439,9 +439,9 @@ namespace BravaFen
             TrackSample previous = _Stances.Last();
             _Stances.Add(newStance);
 
-            if (_LastGyroRateWarninigs != null)
+            if (_LastGyroRateWarning != null)
             {
-                _LastGyroRateWarninigs = null;
+                _LastGyroRateWarning = null;
                 for (int i = end; i < _Detailed.Count; i++)
                     CheckRotationRate(_Detailed[i].Bias, _RotateGyroMaxWarningThreshold, _LowerGyroBoundaryStatDet, _RotateGyroMinWarningThreshold, _Detailed[i].Timestamp);
             }
@@ -826,7 +826,7 @@ namespace BravaFen
 
             _DetectionPaused = false;
             _Reprocessing = true;
-            _LastGyroRateWarninigs = null;
+            _LastGyroRateWarning = null;
             _noCorrectionYet = true;
             _CurStationNear = 0;
 
@@ -931,11 +931,11 @@ namespace BravaFen
             if (level <= 0)
                 return level;
 
-            if (_LastGyroRateWarninigs == null || _LastGyroRateWarninigs.LevelDetail < level)
+            if (_LastGyroRateWarning == null || _LastGyroRateWarning.LevelDetail < level)
             {
                 if (level == 4)
                 {
-                    _LastGyroRateWarninigs = new BravodexWarning()
+                    _LastGyroRateWarning = new BravodexWarning()
                     {
                         WarningType = BravodexWarning.BravodexWarningType.RotationTooFast,
                         LevelDetail = 4,
@@ -945,7 +945,7 @@ namespace BravaFen
                 }
                 else if (level == 10)
                 {
-                    _LastGyroRateWarninigs = new BravodexWarning()
+                    _LastGyroRateWarning = new BravodexWarning()
                     {
                         WarningType = BravodexWarning.BravodexWarningType.RotationTooFast,
                         LevelDetail = 10,

@@ -45,11 +45,11 @@ namespace Bravodex.Activities
                     }
                     else
                     {
-                        int vmDMIga = vmDM.SelectedPoint - vmDM.mMeasurement.ResultMk3.Points.Count;
+                        int ignoredIndex = vmDM.SelectedPoint - vmDM.mMeasurement.ResultMk3.Points.Count;
 
-                        if (vmDMIga < vmDM.mMeasurement.ResultMk3.IgnorePoints.Count)
+                        if (ignoredIndex < vmDM.mMeasurement.ResultMk3.IgnorePoints.Count)
                         {
-                            mps = vmDM.mMeasurement.ResultMk3.IgnorePoints[vmDMIga];
+                            mps = vmDM.mMeasurement.ResultMk3.IgnorePoints[ignoredIndex];
                         }
 
                     }
@@ -155,10 +155,10 @@ namespace Bravodex.Activities
                 }
                 else
                 {
-                    int vmDMIga = vmDM.SelectedPoint - vmDM.mMeasurement.ResultMk3.Points.Count;
-                    if (vmDMIga < vmDM.mMeasurement.ResultMk3.IgnorePoints.Count)
+                    int ignoredIndex = vmDM.SelectedPoint - vmDM.mMeasurement.ResultMk3.Points.Count;
+                    if (ignoredIndex < vmDM.mMeasurement.ResultMk3.IgnorePoints.Count)
                     {
-                        point = vmDM.mMeasurement.ResultMk3.IgnorePoints[vmDMIga];
+                        point = vmDM.mMeasurement.ResultMk3.IgnorePoints[ignoredIndex];
                     }
                 }
 

@@ -549,47 +549,58 @@ namespace Bravodex.Activities
             builder.SetMessage(GetString(Resource.String.msg_removemodule));
             builder.SetPositiveButton(GetString(Resource.String.button_remove), (s, _e) =>
             {
-                if(SelectedModule.Borrowed == false)
+                Task.Run(() =>
                 {
-                    PhoneAppWebService.PhoneAppWebService mbts = new PhoneAppWebService.PhoneAppWebService();
-                    JToken jt = mbts.DeRegisterModuleForUser((int)GlobalItems.S.UserID_DB, SelectedModule.SerialNumber);
-                    if (jt != null)
+                    JToken jt = null;
+                    if(SelectedModule.Borrowed == false)
                     {
-                        if (jt["status"].ToObject<int>() == 1)
+                        PhoneAppWebService.PhoneAppWebService mbts = new PhoneAppWebService.PhoneAppWebService();
+                        jt = mbts.DeRegisterModuleForUser((int)GlobalItems.S.UserID_DB, SelectedModule.SerialNumber);
+                    }
+
+                    RunOnUiThread(() =>
+                    {
+                        if(SelectedModule.Borrowed == false)
+                        {
+                            if (jt != null)
+                            {
+                                if (jt["status"].ToObject<int>() == 1)
+                                {
+                                    // Remove from the list
+                                    GlobalItems.Bravodexs.Remove(SelectedModule);
+
+                                    // Stop BLE scan
+                                    GlobalItems.mBLE.Stop();
+                                }
+                            }
+                        }
+                        else
                         {
                             // Remove from the list
                             GlobalItems.Bravodexs.Remove(SelectedModule);
-
-                            // Stop BLE scan
-                            GlobalItems.mBLE.Stop();
                         }
-                    }
-                }
-                else
-                {
-                    // Remove from the list
-                    GlobalItems.Bravodexs.Remove(SelectedModule);
-                }
 
-                GlobalItems.Bravodexs.Export();
+                        GlobalItems.Bravodexs.Export();
 
-                if (GlobalItems.Bravodexs.Count > 0)
-                {
-                    this.Finish();
+                        if (GlobalItems.Bravodexs.Count > 0)
+                        {
+                            this.Finish();
 
-                    Intent intent = new Intent(this, typeof(ActivityModuleList));
-                    intent.AddFlags(ActivityFlags.ClearTop);
-                    StartActivity(intent);
-                }
-                else
-                {
-                    this.Finish();
-                    Intent intent = new Intent(this, typeof(ActivityMeasureUsing));
-                    intent.AddFlags(ActivityFlags.ClearTop);
-                    StartActivity(intent);
-                }
+                            Intent intent = new Intent(this, typeof(ActivityModuleList));
+                            intent.AddFlags(ActivityFlags.ClearTop);
+                            StartActivity(intent);
+                        }
+                        else
+                        {
+                            this.Finish();
+                            Intent intent = new Intent(this, typeof(ActivityMeasureUsing));
+                            intent.AddFlags(ActivityFlags.ClearTop);
+                            StartActivity(intent);
+                        }
 
-                GlobalItems.SFX.PlaySFX(GlobalItems.SFX.SfxClearCancel);
+                        GlobalItems.SFX.PlaySFX(GlobalItems.SFX.SfxClearCancel);
+                    });
+                });
             });
             builder.SetNegativeButton(GetString(Resource.String.button_cancel), (s, _e) =>
             {

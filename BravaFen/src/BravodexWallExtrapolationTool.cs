@@ -45,6 +45,12 @@ namespace BravaFen
         {
             if (result.FlagFlightPoints) return;
 
+            // the points as they were, given back when the calculation fails
+            List<BravodexPoint> points = result.Points.ConvertAll(p => new BravodexPoint(p));
+            List<BravodexPoint> ignorePoints = result.IgnorePoints.ConvertAll(p => new BravodexPoint(p));
+            List<BravodexPoint> points2D = new List<BravodexPoint>(result.Points2D);
+            List<BravodexPoint> ignorePoints2D = new List<BravodexPoint>(result.IgnorePoints2D);
+
             try
             {
                 Console.WriteLine("points, ignorePoints, toRef");
@@ -224,6 +230,10 @@ namespace BravaFen
             }
             catch (Exception)
             {
+                result.Points = points;
+                result.IgnorePoints = ignorePoints;
+                result.Points2D = points2D;
+                result.IgnorePoints2D = ignorePoints2D;
             }
         }
 

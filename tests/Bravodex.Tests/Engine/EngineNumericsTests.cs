@@ -339,6 +339,12 @@ namespace Bravodex.Tests.Engine
                 Assert.True(r.Points[i].IsExtrapolated);
             }
             Assert.Equal(12, r.IgnorePoints.Count);
+
+            // no wall touched (the module laid flat on the floor): the tool fails and leaves the points as they were
+            BravodexResult floor = MakeResult(new[] { P(0, 0), P(4, 0), P(4, 3), P(0, 3) });
+            floor.AddTool(new BravodexWallExtrapolationTool());
+            Assert.Equal(4, floor.Points.Count);
+            Assert.All(floor.Points, p => Assert.Equal(BravodexPoint.BravodexPointTypeEnum.Default, p.BravodexPointType));
         }
 
         [Fact]

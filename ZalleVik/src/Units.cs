@@ -143,7 +143,7 @@ namespace ZalleVik {
         ListLinearUnits.Add(new UnitLinear { Id = 5003, IsHighPrecision = false, UserList = "0 ½\" (in)", Display = "in", Multiplier = ConvertToInch, IsImperial = true, IsSpecial = true, SpecialMode = UnitLinear.SpecialsEnum.Inches, FracDenom = 2, MinimumValue = 0.5 });
         ListLinearUnits.Add(new UnitLinear { Id = 5010, IsHighPrecision = false, UserList = "0' 1\" (ft/in)", Display = "ft/in", Multiplier = ConvertToInch, IsImperial = true, IsSpecial = true, SpecialMode = UnitLinear.SpecialsEnum.FeetInches, FracDenom = 0, MinimumValue = 1 });
 
-        ListLinearUnits.Add(new UnitLinear { Id = 3021, IsHighPrecision = false, UserList = "0.1 yd", Display = "yd", Multiplier = ConvertToYard, IsImperial = true, IsSpecial = false, Digits = 1, Rounding = 0.1f, UseForExport = true, UnitForDXF = "feet", MinimumValue = 0.1 });
+        ListLinearUnits.Add(new UnitLinear { Id = 3021, IsHighPrecision = false, UserList = "0.1 yd", Display = "yd", Multiplier = ConvertToYard, IsImperial = true, IsSpecial = false, Digits = 1, Rounding = 0.1f, UseForExport = true, UnitForDXF = "yard", MinimumValue = 0.1 });
         ListLinearUnits.Add(new UnitLinear { Id = 3022, IsHighPrecision = false, UserList = "1 yd", Display = "yd", Multiplier = ConvertToYard, IsImperial = true, IsSpecial = false, Digits = 0, Rounding = 1, MinimumValue = 1 });
 
         ListLinearUnits.Add(new UnitDynamicLinear {

@@ -26,7 +26,8 @@ namespace IxMilia.Dxf
     {
         Inches = 1,
         Feet = 2,
-        Meters = 6
+        Meters = 6,
+        Yards = 10
     }
 
     public struct DxfPoint

@@ -66,6 +66,8 @@ namespace Bravodex.Classes
                 dxfFile.Header.DefaultDrawingUnits = DxfUnits.Feet;
             else if (unit.UnitForDXF == "inch")
                 dxfFile.Header.DefaultDrawingUnits = DxfUnits.Inches;
+            else if (unit.UnitForDXF == "yard")
+                dxfFile.Header.DefaultDrawingUnits = DxfUnits.Yards;
             dxfFile.ActiveViewPort.ViewDirection = new DxfVector(0, 0, 1);
 
             var mycircle = new DxfArc(new DxfPoint(0, 0, 0), unit.ConvertDouble(radius), angleStart, angleEnd);
@@ -97,6 +99,8 @@ namespace Bravodex.Classes
                 dxfFile.Header.DefaultDrawingUnits = DxfUnits.Feet;
             else if (unit.UnitForDXF == "inch")
                 dxfFile.Header.DefaultDrawingUnits = DxfUnits.Inches;
+            else if (unit.UnitForDXF == "yard")
+                dxfFile.Header.DefaultDrawingUnits = DxfUnits.Yards;
             dxfFile.ActiveViewPort.ViewDirection = new DxfVector(-1, -1, 1);
 
             int i = 1;
@@ -136,6 +140,8 @@ namespace Bravodex.Classes
                 dxfFile.Header.DefaultDrawingUnits = DxfUnits.Feet;
             else if (unit.UnitForDXF == "inch")
                 dxfFile.Header.DefaultDrawingUnits = DxfUnits.Inches;
+            else if (unit.UnitForDXF == "yard")
+                dxfFile.Header.DefaultDrawingUnits = DxfUnits.Yards;
             dxfFile.ActiveViewPort.ViewDirection = new DxfVector(0, 0, 1);
 
             int i = 1;

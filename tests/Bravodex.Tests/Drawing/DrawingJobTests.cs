@@ -237,6 +237,13 @@ namespace Bravodex.Tests.Drawing
             Assert.StartsWith("%PDF", File.ReadAllText(Directory.GetFiles(dir, "*.pdf").Single()));
             using SKBitmap png = SKBitmap.Decode(Directory.GetFiles(dir, "*.png").Single());
             Assert.True(png.Pixels.Distinct().Count() > 2);
+
+            // exported in yards (Settings -> units -> export: 0.1 yd), the drawing says yards (DXF $INSUNITS 10)
+            S.UnitID_LinearExport = 3021;
+            GlobalItems.UnitsUpdate();
+            Do(phone, "tap buttonExport");
+            Do(phone, "tap rb_fileFormatDXF3D");
+            Assert.Contains("$INSUNITS\r\n 70\r\n    10\r\n", File.ReadAllText(Path.Combine(dir, "Bravodex_3DDraw.DXF")));
         }
     }
 }

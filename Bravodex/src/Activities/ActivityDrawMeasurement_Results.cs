@@ -490,11 +490,11 @@ namespace Bravodex.Activities
                 {
                     case 0:
                     default:
-                        m_TV_Labels[0].Text =GetString(Resource.String.arc_angle) + ":";
+                        m_TV_Labels[0].Text =GetString(Resource.String.arc_length) + ":";
                         m_TV_Values[0].Text = GlobalItems.Unit_Linear.Convert(m.Value);
                         break;
                     case 1:
-                        m_TV_Labels[0].Text = GetString(Resource.String.arc_length) + ":";
+                        m_TV_Labels[0].Text = GetString(Resource.String.arc_angle) + ":";
                         m_TV_Values[0].Text = GlobalItems.Unit_Angle.Convert(m.Value);
                         break;
                     case 2:
